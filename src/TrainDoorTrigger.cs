@@ -1,0 +1,181 @@
+using UnityEngine;
+
+/// <summary>
+/// Seats a player who is inside the trigger onto a train, locks their physics while seated, and
+/// puts them at one exit point on leaving.
+/// </summary>
+public class TrainDoorTrigger : MonoBehaviour
+{
+    [Header("Train")]
+    public Transform train;
+
+    [Header("Seats Inside Train")]
+    public Transform[] seats;
+
+    [Header("Exit Points")]
+    public Transform[] exitPoints;
+
+    [Header("Door ID")]
+    public int selectedDoor = 0;
+
+    public KeyCode interactKey = KeyCode.E;
+    public KeyCode nextSeatKey = KeyCode.G;
+
+    private GameObject player;
+    private bool playerNear = false;
+    private bool insideTrain = false;
+    private int selectedSeat = 0;
+
+    PlayerController playerController;
+    StepClimber stepClimber;
+    Rigidbody playerRB;
+
+    void Update()
+    {
+        // player is set only while the player is in the trigger or seated, so keys do nothing
+        // anywhere else.
+        if (player == null)
+            return;
+
+        if (Input.GetKeyDown(interactKey))
+        {
+            if (playerNear && !insideTrain)
+            {
+                EnterTrain();
+            }
+            else if (insideTrain)
+            {
+                ExitTrain();
+            }
+        }
+
+        if (insideTrain && Input.GetKeyDown(nextSeatKey))
+        {
+            NextSeat();
+        }
+    }
+
+    void EnterTrain()
+    {
+        if (seats.Length == 0)
+            return;
+
+        // Entry is refused when selectedDoor has no exit point, so a seated player always has
+        // somewhere valid to exit.
+        if (exitPoints.Length <= selectedDoor)
+            return;
+
+        playerController = player.GetComponent<PlayerController>();
+        stepClimber = player.GetComponent<StepClimber>();
+        playerRB = player.GetComponent<Rigidbody>();
+
+        if (stepClimber != null)
+            stepClimber.enabled = false;
+
+        if (playerRB != null)
+        {
+            playerRB.velocity = Vector3.zero;
+            playerRB.angularVelocity = Vector3.zero;
+            // Kinematic with everything frozen keeps physics from pulling the player off a moving
+            // parent.
+            playerRB.useGravity = false;
+            playerRB.isKinematic = true;
+            playerRB.constraints =
+                RigidbodyConstraints.FreezeAll;
+        }
+
+        selectedSeat = 0;
+
+        // Parenting makes the player ride with the train; MoveToSeat then sets world position and
+        // rotation, so the false flag has no lasting effect.
+        player.transform.SetParent(train, false);
+        MoveToSeat();
+
+        insideTrain = true;
+
+        Debug.Log("Enter Train Seat " + selectedSeat);
+    }
+
+    void NextSeat()
+    {
+        if (seats.Length == 0)
+            return;
+
+        selectedSeat++;
+
+        if (selectedSeat >= seats.Length)
+        {
+            selectedSeat = 0;
+        }
+
+        MoveToSeat();
+
+        Debug.Log("Change Seat : " + selectedSeat);
+    }
+
+    void MoveToSeat()
+    {
+        player.transform.position =
+            seats[selectedSeat].position;
+
+        player.transform.rotation =
+            seats[selectedSeat].rotation;
+    }
+
+    void ExitTrain()
+    {
+        if (exitPoints.Length <= selectedDoor)
+            return;
+
+        // Unparent first, otherwise the exit position would be applied while the player still
+        // moves with the train.
+        player.transform.SetParent(null, true);
+
+        player.transform.position =
+            exitPoints[selectedDoor].position;
+
+        player.transform.rotation =
+            exitPoints[selectedDoor].rotation;
+
+        if (stepClimber != null)
+            stepClimber.enabled = true;
+
+        if (playerRB != null)
+        {
+            playerRB.constraints =
+                RigidbodyConstraints.None;
+
+            playerRB.isKinematic = false;
+            playerRB.useGravity = true;
+        }
+
+        insideTrain = false;
+
+        Debug.Log("Exit Train");
+    }
+
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            player = other.gameObject;
+            playerNear = true;
+
+            Debug.Log("Press E To Enter Train");
+        }
+    }
+
+    void OnTriggerExit(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            // Leaving the trigger while seated is ignored, so the train moving away does not drop
+            // the reference to the seated player.
+            if (!insideTrain)
+            {
+                playerNear = false;
+                player = null;
+            }
+        }
+    }
+}
