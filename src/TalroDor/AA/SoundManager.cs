@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TalroDor.AA
+{
+    /// <summary>
+    /// Scene singleton that MonobehaviourHelper finds by type.
+    /// </summary>
+    public class SoundManager : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,211 @@
+// Stand-in for the Unity engine (Transform and RectTransform): not Unity, only what the game's scripts use.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+
+namespace UnityEngine
+{
+    public class Transform : Component, IEnumerable
+    {
+        internal Transform parentField;
+        internal readonly List<Transform> children = new List<Transform>();
+        public Vector3 localPosition { get; set; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Vector3 localScale { get; set; } = Vector3.one;
+
+        internal void CopyFrom(Transform t)
+        {
+            localPosition = t.localPosition;
+            localRotation = t.localRotation;
+            localScale = t.localScale;
+            parentField = t.parentField;
+            if (parentField != null) parentField.children[parentField.children.IndexOf(t)] = this;
+            children.AddRange(t.children);
+            foreach (Transform c in children) c.parentField = this;
+        }
+
+        public Transform parent
+        {
+            get { return parentField; }
+            set { SetParent(value, true); }
+        }
+        public Transform root { get { return parentField == null ? this : parentField.root; } }
+        public int childCount { get { return children.Count; } }
+        public Transform GetChild(int index) { return children[index]; }
+        public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
+        public void SetSiblingIndex(int index)
+        {
+            if (parentField == null) return;
+            parentField.children.Remove(this);
+            parentField.children.Insert(Mathf.Clamp(index, 0, parentField.children.Count), this);
+        }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+        public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
+        public void DetachChildren() { foreach (Transform c in children.ToList()) c.SetParent(null); }
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentField) if (t == p) return true; return false; }
+
+        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == parentField) return;
+            Vector3 pos = position;
+            Quaternion rot = rotation;
+            Vector3 scale = lossyScale;
+            bool wasActive = gameObject.activeInHierarchy;
+            bool wasInScene = gameObject.InScene;
+            if (parentField != null) parentField.children.Remove(this);
+            else Engine.RemoveRoot(gameObject);
+            parentField = p;
+            if (p != null) p.children.Add(this);
+            else Engine.AddRoot(gameObject);
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            if (!wasInScene && gameObject.InScene) Engine.EnteredScene(gameObject);
+            else if (wasActive != gameObject.activeInHierarchy) Engine.HierarchyActiveChanged(gameObject, !wasActive);
+        }
+
+        private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
+
+        public Vector3 position
+        {
+            get { return parentField == null ? localPosition : parentField.TransformPoint(localPosition); }
+            set { localPosition = parentField == null ? value : parentField.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return parentField == null ? localRotation : parentField.rotation * localRotation; }
+            set { localRotation = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; }
+        }
+        public Vector3 lossyScale
+        {
+            get { return parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale); }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, p);
+            return parentField == null ? local : parentField.TransformPoint(local);
+        }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 q = parentField == null ? p : parentField.InverseTransformPoint(p);
+            Vector3 r = Quaternion.Inverse(localRotation) * (q - localPosition);
+            return new Vector3(Div(r.x, localScale.x), Div(r.y, localScale.y), Div(r.z, localScale.z));
+        }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+        public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+        public void Translate(Vector3 translation, Space relativeTo)
+        {
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        }
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
+        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
+        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
+        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 dir = worldPosition - position;
+            if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (string part in n.Split('/'))
+            {
+                t = t.children.FirstOrDefault(c => c.gameObject.name == part);
+                if (t == null) return null;
+            }
+            return t;
+        }
+
+        internal IEnumerable<Transform> SelfAndDescendants()
+        {
+            yield return this;
+            foreach (Transform c in children.ToList())
+                foreach (Transform d in c.SelfAndDescendants()) yield return d;
+        }
+
+        internal new T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        internal new T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> found = new List<T>();
+            Collect(found, includeInactive);
+            return found.ToArray();
+        }
+        private void Collect<T>(List<T> found, bool includeInactive)
+        {
+            if (!includeInactive && !gameObject.activeInHierarchy) return;
+            found.AddRange(gameObject.GetComponents<T>());
+            foreach (Transform c in children) c.Collect(found, includeInactive);
+        }
+        internal new T GetComponentInParent<T>()
+        {
+            for (Transform t = this; t != null; t = t.parentField)
+            {
+                T c = t.gameObject.GetComponent<T>();
+                if (c != null) return c;
+            }
+            return default(T);
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition
+        {
+            get { return new Vector2(localPosition.x, localPosition.y); }
+            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 offsetMin { get; set; }
+        public Vector2 offsetMax { get; set; }
+        public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
+        public enum Axis { Horizontal, Vertical }
+    }
+}

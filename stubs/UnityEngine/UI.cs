@@ -1,0 +1,335 @@
+// Stand-in for Unity's UI, events, event systems and TextMeshPro packages: not Unity, only what the game's scripts use.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public abstract class UnityEventBase
+    {
+        public abstract void RemoveAllListeners();
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        private readonly List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) { listeners.Add(call); }
+        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+        public override void RemoveAllListeners() { listeners.Clear(); }
+        public int ListenerCount { get { return listeners.Count; } }
+        public void Invoke()
+        {
+            foreach (UnityAction a in listeners.ToArray())
+            {
+                try { a(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
+        public override void RemoveAllListeners() { listeners.Clear(); }
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in listeners.ToArray())
+            {
+                try { a(arg0); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour { }
+    public class BaseEventData { }
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) { }
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 delta { get; set; }
+        public int pointerId { get; set; }
+    }
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+    }
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+}
+
+namespace UnityEngine
+{
+    public static class RectTransformUtility
+    {
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
+            Vector3 p = cam.WorldToScreenPoint(worldPoint);
+            return new Vector2(p.x, p.y);
+        }
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+        public Camera worldCamera { get; set; }
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public Material material { get; set; }
+    }
+    public class MaskableGraphic : Graphic { }
+
+    public class Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+        public int fontSize { get; set; } = 14;
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public float fillAmount { get; set; } = 1f;
+        public bool preserveAspect { get; set; }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+        public virtual void Select() { }
+        public bool IsInteractable() { return interactable && isActiveAndEnabled; }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        /// <summary>What a click on the button does (the player's click).</summary>
+        public void Press() { if (IsInteractable()) onClick.Invoke(); }
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        private bool on;
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public Graphic graphic { get; set; }
+        public bool isOn
+        {
+            get { return on; }
+            set
+            {
+                if (on == value) return;
+                on = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+        public void SetIsOnWithoutNotify(bool value) { on = value; }
+        public void Press() { if (IsInteractable()) isOn = !isOn; }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        private float current;
+        private float min;
+        private float max = 1f;
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public bool wholeNumbers { get; set; }
+        public float minValue { get { return min; } set { min = value; Set(current, true); } }
+        public float maxValue { get { return max; } set { max = value; Set(current, true); } }
+        public float value { get { return current; } set { Set(value, true); } }
+        public float normalizedValue { get { return Mathf.InverseLerp(min, max, current); } set { value = Mathf.Lerp(min, max, value); } }
+        public void SetValueWithoutNotify(float input) { Set(input, false); }
+        private void Set(float input, bool notify)
+        {
+            float v = Mathf.Clamp(input, min, max);
+            if (wholeNumbers) v = Mathf.Round(v);
+            if (v == current) return;
+            current = v;
+            if (notify) onValueChanged.Invoke(v);
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content { get; set; }
+        public float verticalNormalizedPosition { get; set; } = 1f;
+        public float horizontalNormalizedPosition { get; set; }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+}
+
+namespace TMPro
+{
+    using UnityEngine.UI;
+
+    public enum TextAlignmentOptions { Left, Center, Right, TopLeft, Top, TopRight }
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
+
+    public class TMP_Text : MaskableGraphic
+    {
+        public virtual string text { get; set; } = "";
+        public float fontSize { get; set; } = 36f;
+        public TextAlignmentOptions alignment { get; set; }
+        public FontStyles fontStyle { get; set; }
+        public bool enableWordWrapping { get; set; } = true;
+        public bool richText { get; set; } = true;
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
+
+    [Serializable]
+    public abstract class TMP_InputValidator : ScriptableObject
+    {
+        public abstract char Validate(ref string text, ref int pos, char ch);
+    }
+
+    public class TMP_InputField : Selectable
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+
+        private string current = "";
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+        public ContentType contentType { get; set; }
+        public CharacterValidation characterValidation { get; set; }
+        public TMP_InputValidator inputValidator { get; set; }
+        public int characterLimit { get; set; }
+        public Graphic placeholder { get; set; }
+        public TMP_Text textComponent { get; set; }
+        public bool isFocused { get; private set; }
+        public int caretPosition { get; set; }
+        public string text
+        {
+            get { return current; }
+            set
+            {
+                string v = value ?? "";
+                if (v == current) return;
+                current = v;
+                if (textComponent != null) textComponent.text = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public void SetTextWithoutNotify(string input) { current = input ?? ""; }
+        public void ActivateInputField() { isFocused = true; }
+        public void DeactivateInputField() { isFocused = false; }
+
+        /// <summary>What the user's typing does: the field is cleared, then each key goes through the validator.</summary>
+        public void Type(string typed)
+        {
+            isFocused = true;
+            text = "";
+            foreach (char ch in typed)
+            {
+                if (characterLimit > 0 && current.Length >= characterLimit) break;
+                if (inputValidator != null)
+                {
+                    string t = current;
+                    int pos = t.Length;
+                    inputValidator.Validate(ref t, ref pos, ch);
+                    text = t;
+                }
+                else if (characterValidation == CharacterValidation.Digit && (ch < '0' || ch > '9')) continue;
+                else text = current + ch;
+            }
+            isFocused = false;
+            onEndEdit.Invoke(current);
+        }
+    }
+
+    public class TMP_Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public string text;
+            public Sprite image;
+        }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        private int current;
+        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+        public TMP_Text captionText { get; set; }
+        public Graphic placeholder { get; set; }
+        public int value
+        {
+            get { return current; }
+            set { Set(value, true); }
+        }
+        public void SetValueWithoutNotify(int input) { Set(input, false); }
+        private void Set(int input, bool notify)
+        {
+            int v = Mathf.Clamp(input, placeholder != null ? -1 : 0, options.Count - 1);
+            if (v == current) return;
+            current = v;
+            RefreshShownValue();
+            if (notify) onValueChanged.Invoke(v);
+        }
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = current >= 0 && current < options.Count ? options[current].text : "";
+        }
+        public void ClearOptions() { options.Clear(); current = 0; RefreshShownValue(); }
+        public void AddOptions(List<string> texts) { foreach (string t in texts) options.Add(new OptionData(t)); RefreshShownValue(); }
+        public void AddOptions(List<OptionData> data) { options.AddRange(data); RefreshShownValue(); }
+    }
+}
