@@ -108,6 +108,8 @@ namespace Player
 
             Obj("FPSCounter").AddComponent<FPSCounter>();
             Add<WalletManager>(Obj("WalletManager"), "connectButtonGO", connect.gameObject);
+            AccountScene.BuildMenu(c, auth, mainMenu, openAuth);
+            UpdateScene.Build(c);
         }
 
         private static void LandsGallery()
@@ -152,6 +154,9 @@ namespace Player
             player.tag = "Player";
             cam.transform.SetParent(player.transform, false);
             Cube("Ground", null, new Vector3(0f, -0.5f, 0f), new Vector3(1000f, 1f, 1000f));
+            Transform canvas = Canvas("Canvas").transform;
+            AccountScene.BuildCity(canvas, player);
+            CityServicesScene.Build(canvas, player);
         }
     }
 }

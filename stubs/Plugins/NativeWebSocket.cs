@@ -100,8 +100,7 @@ namespace NativeWebSocket
                 System.Net.WebSockets.WebSocketReceiveResult r = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).ConfigureAwait(false);
                 if (r.MessageType == System.Net.WebSockets.WebSocketMessageType.Close)
                 {
-                    if (socket.State == System.Net.WebSockets.WebSocketState.CloseReceived)
-                        await socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
+                    await SendClose(System.Net.WebSockets.WebSocketState.CloseReceived).ConfigureAwait(false);
                     int status = socket.CloseStatus == null ? (int)WebSocketCloseCode.NoStatus : (int)socket.CloseStatus.Value;
                     return Enum.IsDefined(typeof(WebSocketCloseCode), status) ? (WebSocketCloseCode)status : WebSocketCloseCode.Undefined;
                 }
@@ -137,20 +136,27 @@ namespace NativeWebSocket
             Interlocked.Increment(ref Engine.PendingIO);
             try
             {
-                await sendLock.WaitAsync().ConfigureAwait(false);
-                try
-                {
-                    await socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
-                }
-                finally
-                {
-                    sendLock.Release();
-                }
+                await SendClose(System.Net.WebSockets.WebSocketState.Open).ConfigureAwait(false);
                 if (await Task.WhenAny(closed.Task, Task.Delay(5000)).ConfigureAwait(false) != closed.Task) socket.Abort();
             }
             finally
             {
                 Interlocked.Decrement(ref Engine.PendingIO);
+            }
+        }
+
+        /// <summary>Sends the close frame once: the receive loop (answering the server) and Close may race.</summary>
+        private async Task SendClose(System.Net.WebSockets.WebSocketState expected)
+        {
+            await sendLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                if (socket.State == expected)
+                    await socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
+            }
+            finally
+            {
+                sendLock.Release();
             }
         }
 
