@@ -61,7 +61,7 @@ namespace Player
                 {
                     case "scene": Engine.LoadScene(w[1]); return new Pending { Seconds = 1f / 60f };
                     case "wait": return new Pending { Seconds = Number(w[1]) };
-                    case "click": Click(Need(w[1])); return done;
+                    case "click": Click(Need(Rest(line, 1))); return done;
                     case "type": Need(w[1]).GetComponent<TMP_InputField>().Type(Rest(line, 2)); return done;
                     case "choose": Need(w[1]).GetComponent<TMP_Dropdown>().value = int.Parse(w[2], CultureInfo.InvariantCulture); return done;
                     case "slide": Need(w[1]).GetComponent<Slider>().value = Number(w[2]); return done;
@@ -71,7 +71,7 @@ namespace Player
                     case "drag": Drag(Need(w[1]), Number(w[2]), Number(w[3])); return done;
                     case "release": Release(Need(w[1])); return done;
                     case "send": Send(w[1], w[2], Rest(line, 3)); return done;
-                    case "show": Out.Write(Show(w.Length > 1 ? w[1] : null)); return done;
+                    case "show": Out.Write(Show(w.Length > 1 ? Rest(line, 1) : null)); return done;
                     case "quit": Application.Quit(); return done;
                     default: Out.WriteLine("unknown command: " + w[0]); return done;
                 }

@@ -17,9 +17,7 @@ namespace Player
             Engine.RegisterScene("3_BuildScene", () => Camera());
             Engine.RegisterScene("SampleScene", City);
             Engine.RegisterScene("2_CityExplore", City);
-            Engine.RegisterScene("Game_AA", () => Camera());
-            Engine.RegisterScene("GameCenter", () => Camera());
-            Engine.RegisterScene("Samples", () => Camera());
+            GameScenes.Register();
         }
 
         private static Camera Camera()
@@ -157,6 +155,7 @@ namespace Player
             Transform canvas = Canvas("Canvas").transform;
             AccountScene.BuildCity(canvas, player);
             CityServicesScene.Build(canvas, player);
+            GameScenes.BuildCity(canvas, player);
         }
     }
 }

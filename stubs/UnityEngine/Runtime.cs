@@ -56,7 +56,7 @@ namespace UnityEngine
         public static void OpenURL(string url)
         {
             Console.WriteLine("[OpenURL] " + url);
-            UrlOpened?.Invoke(url);
+            UrlOpened?.Invoke("[OpenURL] " + url);
         }
         public static void ExternalCall(string functionName, params object[] args)
         {

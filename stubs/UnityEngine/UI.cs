@@ -28,6 +28,7 @@ namespace UnityEngine.Events
         {
             foreach (UnityAction a in listeners.ToArray())
             {
+                if (a.Target is Object o && o == null) continue;
                 try { a(); }
                 catch (Exception e) { Debug.LogException(e); }
             }
@@ -45,6 +46,7 @@ namespace UnityEngine.Events
         {
             foreach (UnityAction<T0> a in listeners.ToArray())
             {
+                if (a.Target is Object o && o == null) continue;
                 try { a(arg0); }
                 catch (Exception e) { Debug.LogException(e); }
             }
