@@ -156,6 +156,9 @@ namespace Player
             AccountScene.BuildCity(canvas, player);
             CityServicesScene.Build(canvas, player);
             GameScenes.BuildCity(canvas, player);
+            CityWorldScene.Build(canvas, player);
+            CityMovementScene.Build(canvas, player);
+            MultiplayerScene.Build(canvas, player);
         }
     }
 }
