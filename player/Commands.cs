@@ -116,6 +116,7 @@ namespace Player
 
         private static Pending Axis(string[] w)
         {
+            if (w[1] == "Mouse") w = new[] { w[0], "Mouse " + w[2] }.Concat(w.Skip(3)).ToArray();
             string name = w[1];
             UnityEngine.Input.SetAxis(name, Number(w[2]));
             if (w.Length < 4) return new Pending();

@@ -398,6 +398,7 @@ namespace UnityEngine
         }
         public void Sleep() { velocity = Vector3.zero; }
         public void WakeUp() { }
+        internal override void OnAttached() { PhysicsWorld.Ensure(); }
     }
 
     public static class Physics
@@ -537,11 +538,16 @@ namespace UnityEngine.AI
 
 namespace UnityEngine.Video
 {
+    using System.Net.Http;
+    using System.Threading;
+    using System.Threading.Tasks;
     public enum VideoSource { VideoClip, Url }
     public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
     public class VideoClip : Object { }
     public class VideoPlayer : Behaviour
     {
+        private static readonly HttpClient client = new HttpClient();
+        private string preparing;
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public event EventHandler prepareCompleted;
@@ -559,14 +565,74 @@ namespace UnityEngine.Video
         public bool isPaused { get; protected set; }
         public double time { get; set; }
         public double length { get; protected set; }
-        public void Prepare() { StartPrepare(); }
-        protected virtual void StartPrepare() { }
-        protected void RaisePrepared() { isPrepared = true; prepareCompleted?.Invoke(this); }
-        protected void RaiseError(string message) { errorReceived?.Invoke(this, message); }
-        protected void RaiseLoop() { loopPointReached?.Invoke(this); }
+        public void Prepare()
+        {
+            if (isPrepared || preparing == url) return;
+            preparing = url;
+            string from = url;
+            SynchronizationContext main = SynchronizationContext.Current;
+            Interlocked.Increment(ref Engine.PendingIO);
+            Task.Run(async () =>
+            {
+                string error = null;
+                double seconds = 0;
+                try
+                {
+                    using (HttpResponseMessage response = await client.GetAsync(Settings.Redirect(from)))
+                    {
+                        if (!response.IsSuccessStatusCode) error = "Can't play movie [" + from + "]: HTTP " + (int)response.StatusCode + " " + response.ReasonPhrase;
+                        else if (!Mp4Length(await response.Content.ReadAsByteArrayAsync(), out seconds)) error = "Can't play movie [" + from + "]: not an MP4 file";
+                    }
+                }
+                catch (Exception e) { error = "Can't play movie [" + from + "]: " + e.Message; }
+                finally
+                {
+                    main.Post(_ => Prepared(from, error, seconds), null);
+                    Interlocked.Decrement(ref Engine.PendingIO);
+                }
+            });
+        }
+        private void Prepared(string from, string error, double seconds)
+        {
+            if (preparing == from) preparing = null;
+            if (destroyed || from != url) return;
+            if (error != null) { isPlaying = false; errorReceived?.Invoke(this, error); return; }
+            length = seconds;
+            isPrepared = true;
+            prepareCompleted?.Invoke(this);
+        }
+        /// <summary>The duration that the movie header (mvhd) gives: duration / timescale.</summary>
+        private static bool Mp4Length(byte[] d, out double seconds)
+        {
+            seconds = 0;
+            for (int i = 4; i + 32 <= d.Length; i++)
+            {
+                if (d[i] != 'm' || d[i + 1] != 'v' || d[i + 2] != 'h' || d[i + 3] != 'd') continue;
+                int p = i + 4;
+                bool v1 = d[p] == 1;
+                p += v1 ? 20 : 12;
+                long scale = U(d, p, 4), duration = U(d, p + 4, v1 ? 8 : 4);
+                if (scale == 0) return false;
+                seconds = (double)duration / scale;
+                return true;
+            }
+            return false;
+        }
+        private static long U(byte[] d, int p, int n) { long v = 0; for (int i = 0; i < n; i++) v = v << 8 | d[p + i]; return v; }
         public void Play() { if (!isPrepared) Prepare(); isPlaying = true; isPaused = false; }
         public void Pause() { isPlaying = false; isPaused = true; }
         public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; time = 0; }
+        internal override void OnAttached() { Engine.AfterUpdate += Tick; }
+        internal override void OnRemoved() { Engine.AfterUpdate -= Tick; }
+        private void Tick()
+        {
+            if (destroyed || !isPrepared || !isPlaying || !isActiveAndEnabled || !gameObject.InScene) return;
+            time += Time.deltaTime;
+            if (time < length) return;
+            if (isLooping) time -= length;
+            else { time = length; isPlaying = false; }
+            loopPointReached?.Invoke(this);
+        }
         public void SetDirectAudioVolume(ushort track, float volume) { }
     }
 }

@@ -1,0 +1,95 @@
+// Stand-in for the Unity engine's physics step (gravity, resting on colliders, trigger enter and exit): not Unity.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace StandIn
+{
+    /// <summary>Runs after each FixedUpdate: moves the bodies and reports trigger overlaps.</summary>
+    internal static class PhysicsWorld
+    {
+        private static bool hooked;
+        private static HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        internal static void Ensure()
+        {
+            if (hooked) return;
+            hooked = true;
+            Engine.PhysicsStep += Step;
+            Engine.Resetting += () => touching.Clear();
+        }
+
+        private static void Step()
+        {
+            List<Collider> colliders = Engine.SceneComponents(false).OfType<Collider>().Where(c => c.enabled).ToList();
+            foreach (Rigidbody rb in Engine.SceneComponents(false).OfType<Rigidbody>().ToList())
+                if (!rb.isKinematic) Move(rb, colliders);
+            Triggers(colliders);
+        }
+
+        private static void Move(Rigidbody rb, List<Collider> colliders)
+        {
+            float dt = Time.fixedDeltaTime;
+            Vector3 v = rb.velocity;
+            if (rb.useGravity) v += Physics.gravity * dt;
+            RigidbodyConstraints k = rb.constraints;
+            if ((k & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
+            if ((k & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
+            if ((k & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
+            Vector3 step = v * dt;
+            List<Collider> own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
+            if (step.y < 0f && own.Count > 0)
+            {
+                Bounds body = own[0].bounds;
+                foreach (Collider c in own) body.Encapsulate(c.bounds);
+                float bottom = body.min.y, lowest = bottom + step.y;
+                foreach (Collider c in colliders)
+                {
+                    if (c.isTrigger || own.Contains(c) || c.attachedRigidbody == rb) continue;
+                    Bounds b = c.bounds;
+                    bool above = body.min.x + step.x < b.max.x && body.max.x + step.x > b.min.x && body.min.z + step.z < b.max.z && body.max.z + step.z > b.min.z;
+                    if (above && bottom >= b.max.y - 0.01f && lowest < b.max.y)
+                    {
+                        lowest = b.max.y;
+                        v.y = 0f;
+                    }
+                }
+                step.y = lowest - bottom;
+            }
+            rb.velocity = v;
+            if (step != Vector3.zero) rb.position += step;
+        }
+
+        private static void Triggers(List<Collider> colliders)
+        {
+            HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
+            foreach (Collider a in colliders.Where(c => c.attachedRigidbody != null))
+                foreach (Collider t in colliders)
+                {
+                    if (t == a || !(t.isTrigger || a.isTrigger) || t.attachedRigidbody == a.attachedRigidbody) continue;
+                    if (!a.bounds.Intersects(t.bounds)) continue;
+                    KeyValuePair<Collider, Collider> pair = t.GetInstanceID() < a.GetInstanceID() ? new KeyValuePair<Collider, Collider>(t, a) : new KeyValuePair<Collider, Collider>(a, t);
+                    if (now.Add(pair) && !touching.Contains(pair)) Send(pair, "OnTriggerEnter");
+                }
+            foreach (KeyValuePair<Collider, Collider> pair in touching.Where(p => !now.Contains(p)).ToList())
+                if (Live(pair.Key) && Live(pair.Value)) Send(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        private static bool Live(Collider c) { return c && c.enabled && c.gameObject.activeInHierarchy; }
+
+        private static void Send(KeyValuePair<Collider, Collider> pair, string message)
+        {
+            To(pair.Key, pair.Value, message);
+            if (pair.Key && pair.Value) To(pair.Value, pair.Key, message);
+        }
+
+        /// <summary>The message goes to the collider's object and to its body's object when that is another one.</summary>
+        private static void To(Collider self, Collider other, string message)
+        {
+            Engine.SendToObject(self.gameObject, message, other);
+            Rigidbody rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) Engine.SendToObject(rb.gameObject, message, other);
+        }
+    }
+}

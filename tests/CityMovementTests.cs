@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+namespace Tests
+{
+    public class CityMovementTests
+    {
+        private static Vector3 Pos(Play play, string path) { return play.Find(path).transform.position; }
+
+        private static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.05f)
+        {
+            Assert.True((expected - actual).magnitude <= tolerance, "expected " + expected + " but was " + actual);
+        }
+
+        [Fact]
+        public void PlayerWalksAtItsSpeedLooksWithTheRightButtonAndJumpsOnlyFromTheGround()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "axis Vertical 1 1");
+                Assert.Equal(5f, Pos(play, "Player").z, 0);
+                play.Run("axis Horizontal 1", "axis Vertical 1 1", "axis Horizontal 0", "wait 0.1");
+                Assert.Equal(5f, Vector3.Distance(new Vector3(0f, 1f, 5f), Pos(play, "Player")), 0);
+
+                Transform player = play.Find("Player").transform, pivot = play.Find("Player/CameraPivot").transform;
+                play.Run("axis Mouse X 1", "axis Mouse Y 1");
+                Assert.Equal(0f, player.eulerAngles.y);
+                play.Run("press Mouse1 0.5");
+                Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+                play.Run("axis Mouse X 0", "axis Mouse Y 0", "wait 0.1");
+                Assert.Equal(CursorLockMode.None, Cursor.lockState);
+                Assert.InRange(player.eulerAngles.y, 23f, 26f);
+                Assert.Equal(350f, pivot.localEulerAngles.x, 0);
+
+                Rigidbody rb = play.Get<Rigidbody>("Player");
+                play.Run("press Space", "wait 0.1");
+                float rising = rb.velocity.y;
+                Assert.True(Pos(play, "Player").y > 1.3f);
+                play.Run("press Space", "wait 0.02");
+                Assert.True(rb.velocity.y < rising);
+                play.Run("wait 2");
+                Assert.Equal(1f, Pos(play, "Player").y, 3);
+            }
+        }
+
+        [Fact]
+        public void OpeningTheCinemaMenuPausesTheCityAndClosingItResumes()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1");
+                Assert.False(play.Find("Canvas/PauseOverlay").activeSelf);
+                play.Run("click Canvas/CinemaMenuButton", "wait 0.05");
+                Assert.True(play.Find("Canvas/PauseOverlay").activeSelf);
+                Assert.True(play.Logged("CITY PAUSED"));
+                play.Run("axis Vertical 1 0.5", "press Space", "wait 0.5");
+                Near(new Vector3(0f, 1f, 0f), Pos(play, "Player"));
+
+                play.Run("click Canvas/CinemaMenuButton", "wait 0.05");
+                Assert.False(play.Find("Canvas/PauseOverlay").activeSelf);
+                Assert.True(play.Logged("CITY RESUMED"));
+                play.Run("axis Vertical 1 0.5");
+                Assert.Equal(2.5f, Pos(play, "Player").z, 0);
+            }
+        }
+
+        [Fact]
+        public void MobileJoysticksMoveAndTurnThePlayerAndTiltThePivotWithinItsLimits()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                Environment.SetEnvironmentVariable("CITY_MOBILE", "1");
+                play.Run("scene SampleScene", "wait 0.1");
+                Environment.SetEnvironmentVariable("CITY_MOBILE", null);
+                play.Run("drag Canvas/MobileUI/MoveJoystick 200 300", "wait 1", "release Canvas/MobileUI/MoveJoystick");
+                Assert.Equal(1f, Pos(play, "Player").z, 1);
+                play.Run("drag Canvas/MobileUI/LookJoystick 1750 200", "wait 0.5", "release Canvas/MobileUI/LookJoystick");
+                Assert.InRange(play.Find("Player").transform.eulerAngles.y, 29f, 32f);
+                play.Run("drag Canvas/MobileUI/LookJoystick 1700 100", "wait 1");
+                Assert.Equal(45f, play.Find("Player/CameraPivot").transform.localEulerAngles.x, 1);
+                play.Run("drag Canvas/MobileUI/LookJoystick 1700 300", "wait 1");
+                Assert.Equal(350f, play.Find("Player/CameraPivot").transform.localEulerAngles.x, 1);
+            }
+        }
+
+        [Fact]
+        public void OffTheGroundThePlayerSwimsBetweenBottomAndSurface()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                Rigidbody rb = play.Get<Rigidbody>("Player");
+                play.Run("wait 0.1", "type Canvas/TeleportPanel/XInput 600", "type Canvas/TeleportPanel/ZInput 0", "click Canvas/TeleportPanel/TeleportButton", "wait 2");
+                Assert.True(play.Logged("SWIMMING STARTED"));
+                Assert.False(rb.useGravity);
+                Assert.InRange(Pos(play, "Player").y, -20f, 0f);
+                play.Run("press Space 3");
+                Assert.InRange(Pos(play, "Player").y, -15f, -5f);
+                play.Run("press LeftControl 9");
+                Assert.Equal(-19f, Pos(play, "Player").y, 2);
+                play.Run("press Space 9");
+                Assert.True(play.Logged("SWIMMING STOPPED"));
+                Assert.InRange(Pos(play, "Player").y, -0.5f, 0f);
+            }
+        }
+
+        [Fact]
+        public void ALowCurbLiftsThePlayerButAWallDoesNot()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "type Canvas/TeleportPanel/ZInput -21.2");
+                Assert.Equal(1f, Highest(play, "30"), 2);
+                Assert.True(Highest(play, "20") > 1.1f);
+            }
+        }
+
+        /// <summary>Goes to X (facing the step), lands, then gives the highest point over a while.</summary>
+        private static float Highest(Play play, string x)
+        {
+            play.Run("type Canvas/TeleportPanel/XInput " + x, "click Canvas/TeleportPanel/TeleportButton", "wait 0.6");
+            float highest = 0f;
+            for (int i = 0; i < 30; i++)
+            {
+                play.Run("wait 0.02");
+                highest = Mathf.Max(highest, Pos(play, "Player").y);
+            }
+            return highest;
+        }
+    }
+}
