@@ -126,7 +126,7 @@ namespace Player
             Rigidbody body = train.AddComponent<Rigidbody>();
             body.isKinematic = true;
             body.useGravity = false;
-            Add<TrainController>(train, "points", stops, "speed", 2f);
+            Add<TrainController>(train, "points", stops, "speed", 10f);
             Transform t = train.transform;
             GameObject door = Obj("Door", t, new Vector3(0f, 0f, 1.5f));
             door.AddComponent<BoxCollider>().isTrigger = true;

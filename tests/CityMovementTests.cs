@@ -133,5 +133,99 @@ namespace Tests
             }
             return highest;
         }
+
+        [Fact]
+        public void FlyingRaisesAndLowersThePlayerSmoothlyWithinItsLimits()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "click Canvas/MobileUI/FlyToggle", "press R 2");
+                Assert.InRange(Pos(play, "Player").y, 3f, 6.9f);
+                play.Run("wait 2");
+                Assert.Equal(7f, Pos(play, "Player").y, 1);
+                play.Run("click Canvas/MobileUI/FlyUpButton", "click Canvas/MobileUI/FlyUpButton", "click Canvas/MobileUI/FlyUpButton", "click Canvas/MobileUI/FlyUpButton", "click Canvas/MobileUI/FlyUpButton", "wait 3");
+                Assert.Equal(20f, Pos(play, "Player").y, 1);
+                play.Run("press F 10", "wait 2");
+                Assert.Equal(1f, Pos(play, "Player").y, 1);
+            }
+        }
+
+        [Fact]
+        public void TurnButtonsTurnThePlayerAndTheMiniMapFollowsIt()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "drag Canvas/MobileUI/TurnRightButton 0 0", "wait 1.8", "release Canvas/MobileUI/TurnRightButton", "wait 0.5");
+                Assert.InRange(play.Find("Player").transform.eulerAngles.y, 89f, 92f);
+                Assert.InRange(play.Find("Canvas/MiniMap/PlayerMarker").transform.localEulerAngles.z, 358f, 361f);
+                play.Run("axis Vertical 1 1");
+                Near(Pos(play, "Player") + new Vector3(0f, 100f, 0f), Pos(play, "MiniMapCamera"));
+                Assert.Equal(5f, Pos(play, "Player").x, 0);
+            }
+        }
+
+        [Fact]
+        public void TheVehicleTakesThePlayerAndTheCameraDrivesAndGivesThemBack()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                Transform player = play.Find("Player").transform, camera = play.Find("Player/CameraPivot/Main Camera").transform;
+                PlayerController controller = player.GetComponent<PlayerController>();
+                play.Run("wait 0.1", "press E", "wait 0.1");
+                Assert.Null(player.parent);
+                play.Run("type Canvas/TeleportPanel/XInput 22", "type Canvas/TeleportPanel/ZInput 0", "click Canvas/TeleportPanel/TeleportButton", "press E", "wait 0.1");
+                Assert.Equal(play.Find("Vehicle").transform, player.parent);
+                Assert.Null(camera.parent);
+                Assert.False(controller.enabled);
+                play.Run("press W 1");
+                Assert.Equal(20f, Pos(play, "Vehicle").x, 0);
+                Near(Pos(play, "Vehicle/CameraPoint"), camera.position);
+                play.Run("press D 0.5", "drag Canvas/MobileUI/MoveJoystick 200 300", "wait 0.5", "release Canvas/MobileUI/MoveJoystick");
+                Assert.Equal(15f, Pos(play, "Vehicle").x, 0);
+                Assert.Equal(5f, Pos(play, "Vehicle").z, 0);
+                play.Run("press Equals", "press Equals", "press Equals", "press Equals", "press Equals");
+                Assert.Equal("Speed: 30", play.Get<TMP_Text>("Canvas/VehiclePanel/SpeedText").text);
+                for (int i = 0; i < 6; i++) play.Run("press Minus");
+                Assert.Equal("Speed: 5", play.Get<TMP_Text>("Canvas/VehiclePanel/SpeedText").text);
+                play.Run("press V", "wait 0.1");
+                Near(Pos(play, "Vehicle/CameraPoint2"), camera.position);
+
+                play.Run("press Q", "wait 0.1");
+                Assert.Null(player.parent);
+                Near(Pos(play, "Vehicle/ExitPoint"), player.position);
+                Assert.Equal(play.Find("Player/CameraPivot").transform, camera.parent);
+                Assert.Equal(new Vector3(0f, 0.5f, -4f), camera.localPosition);
+                Assert.True(controller.enabled);
+            }
+        }
+
+        [Fact]
+        public void TheTrainLoopsItsPointsAndSeatsRidesAndLetsThePlayerOut()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                Transform player = play.Find("Player").transform, train = play.Find("Train").transform;
+                play.Run("press LeftShift+S", "wait 0.1");
+                Near(new Vector3(-20f, 1f, 50f), player.position);
+                play.Run("wait 5.9");
+                Near(new Vector3(-20f, 1f, 60f), train.position, 0.5f);
+                play.Run("wait 10");
+                Near(Pos(play, "TrainPoints/P1"), train.position, 0.5f);
+
+                player.position = Pos(play, "Train/Door");
+                play.Run("wait 0.05", "press E", "wait 0.05");
+                Assert.Equal(train, player.parent);
+                Near(Pos(play, "Train/Seat1"), player.position);
+                play.Run("wait 1");
+                Near(Pos(play, "Train/Seat1"), player.position);
+                Assert.True(Vector3.Distance(Pos(play, "TrainPoints/P1"), player.position) > 5f);
+                play.Run("press G", "wait 0.05");
+                Near(Pos(play, "Train/Seat2"), player.position);
+                play.Run("press E");
+                Assert.Null(player.parent);
+                Near(Pos(play, "Train/ExitPoint"), player.position, 0.3f);
+                Assert.False(player.GetComponent<Rigidbody>().isKinematic);
+            }
+        }
     }
 }
