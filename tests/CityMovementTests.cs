@@ -227,5 +227,103 @@ namespace Tests
                 Assert.False(player.GetComponent<Rigidbody>().isKinematic);
             }
         }
+
+        [Fact]
+        public void TeleportsGoToTheVenuesAndToTypedPlacesAndSayWhatIsWrong()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "click Canvas/TeleportPanel/ConcertButton");
+                Near(new Vector3(-100f, 1f, 100f), Pos(play, "Player"));
+                play.Run("click Canvas/TeleportPanel/MallButton");
+                Near(new Vector3(100f, 1f, -100f), Pos(play, "Player"));
+                play.Run("click Canvas/TeleportPanel/ParkButton", "click Canvas/TeleportPanel/CinemaButton");
+                Near(new Vector3(60f, 1f, 56f), Pos(play, "Player"));
+
+                TMP_Text message = play.Get<TMP_Text>("Canvas/TeleportPanel/MessageText");
+                play.Run("type Canvas/TeleportPanel/XInput x5", "click Canvas/TeleportPanel/TeleportButton");
+                Assert.Equal("X error", message.text);
+                play.Run("type Canvas/TeleportPanel/XInput 5", "click Canvas/TeleportPanel/TeleportButton");
+                Assert.Equal("Z error", message.text);
+                play.Run("click Canvas/TeleportPanel/MoveButton");
+                Assert.Equal("No destination", message.text);
+                play.Run("type Canvas/TeleportPanel/ZInput 7", "click Canvas/TeleportPanel/TeleportButton");
+                Assert.Equal("Moved to X:5 Z:7", message.text);
+                Near(new Vector3(5f, 1.5f, 7f), Pos(play, "Player"));
+                play.Run("type Canvas/TeleportPanel/XInput -20", "type Canvas/TeleportPanel/ZInput 20", "click Canvas/TeleportPanel/MoveButton");
+                Assert.Equal("Moved By X Z", message.text);
+                Near(new Vector3(-20f, 2.5f, 20f), Pos(play, "Player"));
+                play.Run("type Canvas/TeleportPanel/ZoneInput 1", "click Canvas/TeleportPanel/MoveButton");
+                Assert.Equal("CityZoneLoader not found", message.text);
+            }
+        }
+
+        [Fact]
+        public void NpcsSpawnApartWanderPauseAndTurnAndAreCleared()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1");
+                Transform[] npcs = play.Find("CityNPCManager").transform.Cast<Transform>().ToArray();
+                Assert.Equal(5, npcs.Length);
+                Assert.All(npcs, a => Assert.All(npcs.Where(b => b != a), b => Assert.True(Vector3.Distance(a.position, b.position) >= 8f)));
+                Vector3 start = npcs[0].position;
+                Quaternion facing = npcs[0].rotation;
+                play.Run("wait 3");
+                Assert.True(Vector3.Distance(start, npcs[0].position) > 1f);
+                Assert.NotEqual(facing, npcs[0].rotation);
+                Assert.All(npcs, n => Assert.InRange(n.position.x, -30.01f, 30.01f));
+
+                play.Run("click Canvas/NPCPanel/ClearButton", "wait 0.05");
+                Assert.Equal(0, play.Find("CityNPCManager").transform.childCount);
+                play.Get<CityNPCManager>("CityNPCManager").spawnAreaSize = new Vector3(10f, 0f, 10f);
+                play.Run("click Canvas/NPCPanel/SpawnButton");
+                Assert.InRange(play.Find("CityNPCManager").transform.childCount, 1, 4);
+                Assert.True(play.Logged("Could not spawn all NPCs"));
+            }
+        }
+
+        [Fact]
+        public void DayTurnsToNightAt18AndBackAt5AndTheTopBarShowsIt()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                Light sun = play.Get<Light>("Sun"), moon = play.Get<Light>("Moon");
+                play.Run("wait 0.1");
+                Assert.StartsWith("08:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
+                Assert.Equal("X: 0.0   Z: 0.0", play.Get<TMP_Text>("Canvas/TopBar/PositionText").text);
+                Assert.True(sun.intensity > 0.5f);
+                Assert.Equal(0f, moon.intensity);
+                play.Run("wait 14.8");
+                Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
+                play.Run("wait 0.2");
+                Assert.StartsWith("18:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                Assert.Equal("NIGHT", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
+                Assert.Equal((0f, 0.3f), (sun.intensity, moon.intensity));
+                Assert.Equal((1f, -1f), (MathF.Round(sun.transform.forward.y, 1), MathF.Round(moon.transform.forward.y, 1)));
+                play.Run("wait 16.6");
+                Assert.StartsWith("05:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
+            }
+        }
+
+        [Fact]
+        public void TheOceanRingHasItsVerticesAndTheWavesMoveThem()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1");
+                Mesh mesh = play.Get<MeshFilter>("Ocean").sharedMesh;
+                Assert.Equal(33 * 3, mesh.vertexCount);
+                Assert.Equal(32 * 2 * 6, mesh.triangles.Length);
+                Assert.Equal(500f, new Vector2(mesh.vertices[0].x, mesh.vertices[0].z).magnitude, 2);
+                Assert.Equal(1500f, new Vector2(mesh.vertices[98].x, mesh.vertices[98].z).magnitude, 2);
+                float before = mesh.vertices[5].y;
+                play.Run("wait 0.5");
+                Assert.NotEqual(before, mesh.vertices[5].y);
+                Assert.InRange(mesh.vertices[5].y, -1.95f, 1.95f);
+            }
+        }
     }
 }
