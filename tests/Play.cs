@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Player;
 using UnityEngine;
@@ -34,13 +35,14 @@ namespace Tests
 
         public void StartServer()
         {
-            (server, ServerUrl) = GameServerApp.StartAsync().GetAwaiter().GetResult();
+            // On the thread pool: the engine's SynchronizationContext is pumped only by frames, so awaits here would deadlock.
+            (server, ServerUrl) = Task.Run(GameServerApp.StartAsync).GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("CITY_SERVER", ServerUrl);
         }
 
         public void StopServer()
         {
-            server?.StopAsync().GetAwaiter().GetResult();
+            Task.Run(() => server?.StopAsync() ?? Task.CompletedTask).GetAwaiter().GetResult();
             server = null;
         }
 
