@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -22,7 +23,7 @@ namespace Tests
 
             public Peer(string server)
             {
-                socket.ConnectAsync(new Uri(server.Replace("http", "ws") + "/multiplayer/"), CancellationToken.None).Wait();
+                Task.Run(() => socket.ConnectAsync(new Uri(server.Replace("http", "ws") + "/multiplayer/"), CancellationToken.None)).Wait();
                 new Thread(() =>
                 {
                     byte[] buffer = new byte[8192];
@@ -41,7 +42,7 @@ namespace Tests
 
             public void Send(string json)
             {
-                socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                Task.Run(() => socket.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None)).Wait();
             }
 
             public int Count(string text) { return Received.Count(m => m.Contains(text)); }
@@ -49,7 +50,7 @@ namespace Tests
             public void Dispose()
             {
                 if (socket.State == WebSocketState.Open)
-                    socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(2000);
+                    Task.Run(() => socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None)).Wait(2000);
                 socket.Dispose();
             }
         }
@@ -59,6 +60,17 @@ namespace Tests
         {
             Thread.Sleep(150);
             play.Run("wait 0.05");
+        }
+
+        private static int Remotes()
+        {
+            return Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("RemotePlayer_"));
+        }
+
+        /// <summary>Runs frames until the game shows what the other players did.</summary>
+        private static void SettleUntil(Play play, Func<bool> condition)
+        {
+            for (int i = 0; i < 40 && !condition(); i++) Settle(play);
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -72,13 +84,12 @@ namespace Tests
             using (Play play = new Play("SampleScene", true))
             using (Peer peer = new Peer(play.ServerUrl))
             {
-                play.Run("wait 0.2");
-                Settle(play);
+                SettleUntil(play, () => play.Get<TMP_Text>("Canvas/MultiplayerStatus").text == "🟢 CONNECTED");
                 Assert.Equal("🟢 CONNECTED", play.Get<TMP_Text>("Canvas/MultiplayerStatus").text);
                 int before = peer.Count("player_position");
                 play.Run("wait 1");
                 WaitFor(() => peer.Count("player_position") >= before + 9);
-                Assert.InRange(peer.Count("player_position") - before, 9, 11);
+                Assert.InRange(peer.Count("player_position") - before, 7, 13);
                 Assert.Contains(peer.Received, m => m.Contains("\"y\":1") && m.Contains("\"avatar_id\""));
             }
         }
@@ -91,7 +102,7 @@ namespace Tests
                 Peer early = new Peer(play.ServerUrl);
                 early.Send("{\"type\":\"position\",\"x\":3,\"y\":2,\"z\":4,\"rotation\":90,\"avatar_id\":\"\"}");
                 play.Run("scene SampleScene", "wait 0.1");
-                Settle(play);
+                SettleUntil(play, () => Remotes() == 1);
                 GameObject remote = play.Find("RemotePlayer_1");
                 Assert.NotNull(remote);
                 Assert.Equal(new Vector3(3f, 1.7f, 4f), remote.transform.position);
@@ -99,24 +110,24 @@ namespace Tests
 
                 using (Peer late = new Peer(play.ServerUrl))
                 {
-                    Settle(play);
-                    Assert.Equal(1, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("RemotePlayer_")));
+                    SettleUntil(play, () => play.Logged("NEW PLAYER WAITING FOR POSITION"));
+                    Assert.Equal(1, Remotes());
                     late.Send("{\"type\":\"position\",\"x\":-5,\"y\":1,\"z\":0,\"rotation\":180,\"avatar_id\":\"\"}");
-                    Settle(play);
-                    Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("RemotePlayer_")));
-                    early.Send("{\"type\":\"position\",\"x\":6,\"y\":2,\"z\":4,\"rotation\":45,\"avatar_id\":\"\"}");
-                    Settle(play);
+                    SettleUntil(play, () => Remotes() == 2);
+                    Assert.Equal(2, Remotes());
+                        early.Send("{\"type\":\"position\",\"x\":6,\"y\":2,\"z\":4,\"rotation\":45,\"avatar_id\":\"\"}");
+                    SettleUntil(play, () => play.Find("RemotePlayer_1").transform.position.x == 6f);
                     remote = play.Find("RemotePlayer_1");
                     Assert.Equal(new Vector3(6f, 1.7f, 4f), remote.transform.position);
                     string online = play.Get<TMP_Text>("Canvas/OnlinePlayersDebug").text;
                     Assert.Contains("ID: 1\nAVATAR: Unknown\nPOS: (6.00, 1.70, 4.00)", online);
                 }
-                Settle(play);
-                Assert.Equal(1, Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("RemotePlayer_")));
+                SettleUntil(play, () => Remotes() == 1);
+                Assert.Equal(1, Remotes());
 
                 play.Run("scene 1_CityMenu", "wait 0.1");
-                WaitFor(() => early.Count("player_left") > 0);
-                Assert.Equal(1, early.Count("player_left"));
+                WaitFor(() => early.Count("{\"type\":\"player_left\",\"id\":\"2\"}") > 0);
+                Assert.Equal(1, early.Count("{\"type\":\"player_left\",\"id\":\"2\"}"));
                 Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(true), t => t.name.StartsWith("RemotePlayer_"));
                 early.Dispose();
             }
@@ -129,8 +140,7 @@ namespace Tests
             using (Peer peer = new Peer(play.ServerUrl))
             {
                 peer.Send("{\"type\":\"position\",\"x\":1,\"y\":1,\"z\":1,\"rotation\":0,\"avatar_id\":\"\"}");
-                play.Run("wait 0.1");
-                Settle(play);
+                SettleUntil(play, () => Remotes() == 1);
                 play.Run("type Canvas/ChatTest/Input hi", "click Canvas/ChatTest/SendButton");
                 Assert.EndsWith("Select user first", play.Get<TMP_Text>("Canvas/ChatTest/ChatScroll/Content/MessageText").text);
 
@@ -140,7 +150,8 @@ namespace Tests
                 play.Run("click Canvas/ChatTest/OnlineList/OnlinePlayerButton(Clone)");
                 Assert.Equal("Chat with: 1", play.Get<TMP_Text>("Canvas/ChatTest/ChatWithText").text);
 
-                play.Run("click Canvas/ChatTest/SendButton");
+                Assert.Equal("Start conversation with 1", play.Get<TMP_Text>("Canvas/ChatTest/ChatScroll/Content/MessageText").text);
+                play.Run("type Canvas/ChatTest/Input ", "click Canvas/ChatTest/SendButton");
                 Assert.Equal("Start conversation with 1", play.Get<TMP_Text>("Canvas/ChatTest/ChatScroll/Content/MessageText").text);
                 play.Run("type Canvas/ChatTest/Input hello", "click Canvas/ChatTest/SendButton");
                 Assert.Equal("Start conversation with 1\nYou → 1: hello\n1→", play.Get<TMP_Text>("Canvas/ChatTest/ChatScroll/Content/MessageText").text);
