@@ -40,7 +40,9 @@ namespace Tests
 
         public void StopServer()
         {
-            server?.StopAsync().GetAwaiter().GetResult();
+            WebApplication app = server;
+            // Off the engine's SynchronizationContext, which only the player loop pumps: on it the stop's continuations would wait forever.
+            if (app != null) System.Threading.Tasks.Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
             server = null;
         }
 

@@ -99,6 +99,7 @@ namespace StandIn
                     else if (t == typeof(Transform)) { if (!poseFields.Contains(f.Name)) continue; }
                     else if (t.Assembly == typeof(Object).Assembly && engineType) { }
                     else if (!Serialized(f)) continue;
+                    if (f.GetValue(from) is UnityEvent e && f.GetValue(to) is UnityEvent copy) e.CopyPersistentTo(copy, o => (Object)Map(o, map, 0));
                     if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object value = f.GetValue(from);
                     if (!engineType && !Serializable(f.FieldType)) continue;

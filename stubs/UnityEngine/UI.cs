@@ -20,12 +20,25 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
+        private readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
+        /// <summary>A listener as a scene or prefab file holds it (target and method name): Instantiate copies it to the clone's counterpart.</summary>
+        public void AddPersistentListener(Object target, string method) { persistent.Add(new KeyValuePair<Object, string>(target, method)); }
+        internal void CopyPersistentTo(UnityEvent copy, Func<Object, Object> map)
+        {
+            foreach (KeyValuePair<Object, string> p in persistent) copy.AddPersistentListener(map(p.Key), p.Value);
+        }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
         public int ListenerCount { get { return listeners.Count; } }
         public void Invoke()
         {
+            foreach (KeyValuePair<Object, string> p in persistent.ToArray())
+            {
+                if (p.Key == null) continue;
+                try { p.Key.GetType().GetMethod(p.Value, Type.EmptyTypes).Invoke(p.Key, null); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            }
             foreach (UnityAction a in listeners.ToArray())
             {
                 try { a(); }
