@@ -37,7 +37,7 @@ namespace UnityEngine.Events
             {
                 if (p.Key == null) continue;
                 try { p.Key.GetType().GetMethod(p.Value, Type.EmptyTypes).Invoke(p.Key, null); }
-                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
             }
             foreach (UnityAction a in listeners.ToArray())
             {
