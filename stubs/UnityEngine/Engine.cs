@@ -89,8 +89,7 @@ namespace StandIn
         }
         internal static IEnumerable<Component> SceneComponents(bool includeInactive)
         {
-            return SceneObjects(includeInactive).SelectMany(g => g.components.Where(c => !c.destroyed
-                && (includeInactive || !(c is Behaviour b) || true))).ToList();
+            return SceneObjects(includeInactive).SelectMany(g => g.components.Where(c => !c.destroyed)).ToList();
         }
 
         // ---- lifecycle ----
