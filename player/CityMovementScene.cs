@@ -61,11 +61,6 @@ namespace Player
             ocean.AddComponent<OceanWaves>();
             GameObject cinemaMenu = Cinema(canvas);
             Coins(p);
-            // The coins' managers, when the city's services part has not put them in the scene.
-            if (Object.FindObjectOfType<CityCoinManager>(true) == null)
-                Add<CityCoinManager>(Obj("CityCoinManager"), "coinText", Label("CoinText", canvas));
-            if (Object.FindObjectOfType<CityWalletManager>(true) == null)
-                Add<CityWalletManager>(Obj("CityWalletManager"), "coinBalance", Label("CoinBalance", canvas));
 
             GameObject overlay = UI("PauseOverlay", canvas);
             overlay.AddComponent<Image>();

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -323,6 +325,164 @@ namespace Tests
                 play.Run("wait 0.5");
                 Assert.NotEqual(before, mesh.vertices[5].y);
                 Assert.InRange(mesh.vertices[5].y, -1.95f, 1.95f);
+            }
+        }
+
+        [Fact]
+        public void TheCinemaLoadsAVideoByUrlAndItsControlsPlayPauseStopSkipAndSeek()
+        {
+            using (Play play = new Play("SampleScene", withServer: true))
+            {
+                VideoPlayer video = play.Get<VideoPlayer>("Cinema/Screen");
+                TMP_Text time = play.Get<TMP_Text>("Canvas/CinemaMenu/TimeText");
+                play.Run("wait 0.1", "click Canvas/CinemaMenuButton", "click Canvas/CinemaMenu/LoadButton", "wait 0.1");
+                Assert.True(play.Logged("Video URL is empty."));
+                play.Run("type Canvas/CinemaMenu/URLInput https://cdn.example/cinema/missing.mp4", "click Canvas/CinemaMenu/LoadButton", "wait 0.1");
+                Assert.True(play.Logged("Video Error: Can't play movie [https://cdn.example/cinema/missing.mp4]: HTTP 404"));
+                Assert.False(video.isPlaying);
+
+                play.Run("type Canvas/CinemaMenu/URLInput https://cdn.example/cinema/trailer.mp4", "click Canvas/CinemaMenu/LoadButton", "wait 1.5");
+                Assert.True(play.Logged("Video prepared successfully."));
+                Assert.True(video.isPlaying);
+                Assert.Equal(12.0, video.length);
+                Assert.Equal("00:01 / 00:12", time.text);
+                play.Run("click Canvas/CinemaMenu/ForwardButton", "wait 0.05");
+                Assert.Equal("00:11 / 00:12", time.text);
+                play.Run("click Canvas/CinemaMenu/ForwardButton", "click Canvas/CinemaMenu/BackwardButton", "wait 0.05");
+                Assert.Equal("00:02 / 00:12", time.text);
+                Assert.Equal(2f / 12f, play.Get<Slider>("Canvas/CinemaMenu/ProgressSlider").value, 2);
+                play.Run("click Canvas/CinemaMenu/PauseButton", "wait 1");
+                Assert.Equal("00:02 / 00:12", time.text);
+                play.Run("drag Canvas/CinemaMenu/ProgressSlider 0 0", "slide Canvas/CinemaMenu/ProgressSlider 0.5", "release Canvas/CinemaMenu/ProgressSlider", "wait 0.05");
+                Assert.Equal("00:06 / 00:12", time.text);
+                play.Run("click Canvas/CinemaMenu/PlayButton", "wait 1");
+                Assert.Equal("00:07 / 00:12", time.text);
+                play.Run("click Canvas/CinemaMenu/StopButton", "wait 0.05");
+                Assert.Equal((false, 0.0), (video.isPlaying, video.time));
+            }
+        }
+
+        [Fact]
+        public void TheCinemaMenuTogglesItsSlidersSetTheVolumesAndItsZoneFadesTheSound()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                AudioSource music = play.Get<AudioSource>("CityMusic"), sound = play.Get<AudioSource>("Cinema/CinemaAudio");
+                play.Run("wait 0.1");
+                Assert.False(play.Find("Canvas/CinemaMenu").activeSelf);
+                play.Run("click Canvas/CinemaMenuButton");
+                Assert.True(play.Find("Canvas/CinemaMenu").activeSelf);
+                Assert.Equal((1f, 0f), (play.Get<Slider>("Canvas/CinemaMenu/CityVolumeSlider").value, play.Get<Slider>("Canvas/CinemaMenu/CinemaVolumeSlider").value));
+                play.Run("slide Canvas/CinemaMenu/CityVolumeSlider 0.4", "slide Canvas/CinemaMenu/CinemaVolumeSlider 0.2");
+                Assert.Equal((0.4f, 0.2f), (music.volume, sound.volume));
+                play.Run("click Canvas/CinemaMenuButton");
+                Assert.False(play.Find("Canvas/CinemaMenu").activeSelf);
+
+                play.Run("click Canvas/TeleportPanel/CinemaButton", "wait 0.5");
+                Assert.InRange(music.volume, 0.11f, 0.39f);
+                play.Run("wait 0.6");
+                Assert.Equal((0.1f, 1f), (music.volume, sound.volume));
+                play.Run("click Canvas/TeleportPanel/ParkButton", "wait 1.1");
+                Assert.Equal((1f, 0f), (music.volume, sound.volume));
+            }
+        }
+
+        /// <summary>Goes to X Z through the teleport panel (onto what is found below) and lets the player land.</summary>
+        private static void GoTo(Play play, float x, float z)
+        {
+            play.Run("type Canvas/TeleportPanel/XInput " + x.ToString(CultureInfo.InvariantCulture), "type Canvas/TeleportPanel/ZInput " + z.ToString(CultureInfo.InvariantCulture),
+                "click Canvas/TeleportPanel/TeleportButton", "wait 1");
+        }
+
+        [Fact]
+        public void CoinsAroundThePlayerTurnBobAndAreCollectedOnTheServerOnlyWhenLoggedIn()
+        {
+            using (Play play = new Play("SampleScene", withServer: true))
+            {
+                play.Run("wait 0.1");
+                Transform coin = play.Find("Coin_1").transform;
+                Assert.All(Enumerable.Range(1, 5).Select(i => Pos(play, "Coin_" + i)), p => Assert.True(Mathf.Abs(p.x) <= 20f && Mathf.Abs(p.z) <= 20f));
+                Quaternion facing = coin.rotation;
+                play.Run("wait 0.3");
+                Assert.NotEqual(facing, coin.rotation);
+                Assert.InRange(coin.position.y, 1.25f, 1.75f);
+                Assert.NotEqual(1.5f, coin.position.y);
+
+                GoTo(play, coin.position.x, coin.position.z);
+                Assert.True(play.Logged("CITY COIN: Cannot collect. No CityAuthToken."));
+                Assert.True(play.Logged("Coin will remain."));
+                Assert.True(coin);
+
+                string token;
+                using (HttpClient http = new HttpClient())
+                {
+                    Func<string, string, string> post = (path, json) => http.PostAsync(play.ServerUrl + "/wp-json/metacity/v1/" + path,
+                        new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+                    post("register", "{\"email\":\"cy@city.test\",\"password\":\"secret1\",\"username\":\"cy\",\"display_name\":\"Cy\"}");
+                    token = JsonDocument.Parse(post("login", "{\"email\":\"cy@city.test\",\"password\":\"secret1\"}")).RootElement.GetProperty("token").GetString();
+                }
+                PlayerPrefs.SetString("CityAuthToken", token);
+                play.Run("click Canvas/TeleportPanel/ParkButton", "wait 0.1");
+                GoTo(play, coin.position.x, coin.position.z);
+                Assert.True(play.Logged("CITY COIN COLLECT SUCCESS!"));
+                Assert.False(coin);
+                Assert.Equal(" 1", play.Get<TMP_Text>("Canvas/CoinPanel/CoinText").text);
+                using (HttpClient http = new HttpClient())
+                {
+                    http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+                    Assert.Contains("\"coins\":1", http.GetStringAsync(play.ServerUrl + "/wp-json/metacity/v1/coins/balance").Result);
+                }
+            }
+        }
+
+        [Fact]
+        public void WalletCoinsAreCollectedThroughTheConnectedWalletAndWarnWithoutOne()
+        {
+            using (Play play = new Play("SampleScene", withServer: true))
+            {
+                play.Run("wait 0.1");
+                GoTo(play, -12f, -10f);
+                Assert.True(play.Logged("Wallet not connected"));
+                Assert.Null(play.Find("WalletCoins/WalletCoin1"));
+                play.Run("send CityWalletManager OnWalletConnected 0xAbCdEf0123456789abcdef0123456789ABCDEF01", "wait 0.2");
+                GoTo(play, -14f, -10f);
+                Assert.True(play.Logged("Coin Collected +1"));
+                Assert.Equal("Coins: 1", play.Get<TMP_Text>("Canvas/WalletPanel/CoinBalance").text);
+                Assert.Null(play.Find("WalletCoins/WalletCoin2"));
+            }
+        }
+
+        [Fact]
+        public void TheComputerNoticesThePlayerComingAndGoingAndIsUsedWithE()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                play.Run("wait 0.1", "press E");
+                Assert.False(play.Logged("COMPUTER USED"));
+                GoTo(play, -20f, 18f);
+                Assert.True(play.Logged("PLAYER IS NEAR COMPUTER"));
+                play.Run("press E", "wait 0.05");
+                Assert.Equal(1, play.Count("COMPUTER USED"));
+                GoTo(play, -20f, 10f);
+                Assert.True(play.Logged("PLAYER LEFT COMPUTER"));
+                play.Run("press E", "wait 0.05");
+                Assert.Equal(1, play.Count("COMPUTER USED"));
+            }
+        }
+
+        [Fact]
+        public void TheFirstClickStartsTheCityMusicOnce()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                AudioSource music = play.Get<AudioSource>("CityMusic");
+                play.Run("wait 0.1");
+                Assert.False(music.isPlaying);
+                play.Run("press Mouse0", "wait 0.05");
+                Assert.True(music.isPlaying);
+                music.Stop();
+                play.Run("touch", "press Mouse0", "wait 0.05");
+                Assert.False(music.isPlaying);
             }
         }
     }
