@@ -109,6 +109,9 @@ namespace Tests
                 play.Run("press Space 9");
                 Assert.True(play.Logged("SWIMMING STOPPED"));
                 Assert.InRange(Pos(play, "Player").y, -0.5f, 0f);
+                GoTo(play, 5f, 5f);
+                Assert.Equal(1f, Pos(play, "Player").y, 2);
+                Assert.True(rb.useGravity);
             }
         }
 

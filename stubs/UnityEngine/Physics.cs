@@ -27,6 +27,7 @@ namespace StandIn
             Triggers(colliders);
         }
 
+        /// <summary>Gravity, then the move by velocity; a body coming down onto a collider below its centre rests on its top.</summary>
         private static void Move(Rigidbody rb, List<Collider> colliders)
         {
             float dt = Time.fixedDeltaTime;
@@ -48,7 +49,7 @@ namespace StandIn
                     if (c.isTrigger || own.Contains(c) || c.attachedRigidbody == rb) continue;
                     Bounds b = c.bounds;
                     bool above = body.min.x + step.x < b.max.x && body.max.x + step.x > b.min.x && body.min.z + step.z < b.max.z && body.max.z + step.z > b.min.z;
-                    if (above && bottom >= b.max.y - 0.01f && lowest < b.max.y)
+                    if (above && (bottom >= b.max.y - 0.01f || body.center.y >= b.max.y) && lowest < b.max.y)
                     {
                         lowest = b.max.y;
                         v.y = 0f;
