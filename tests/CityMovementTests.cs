@@ -49,6 +49,8 @@ namespace Tests
                 Assert.True(rb.velocity.y < rising);
                 play.Run("wait 2");
                 Assert.Equal(1f, Pos(play, "Player").y, 3);
+                play.Run("click Canvas/MobileUI/JumpButton", "wait 0.1");
+                Assert.True(Pos(play, "Player").y > 1.3f);
             }
         }
 

@@ -46,10 +46,10 @@ namespace StandIn
                 float bottom = body.min.y, lowest = bottom + step.y;
                 foreach (Collider c in colliders)
                 {
-                    if (c.isTrigger || own.Contains(c) || c.attachedRigidbody == rb) continue;
+                    if (c.isTrigger) continue;
                     Bounds b = c.bounds;
                     bool above = body.min.x + step.x < b.max.x && body.max.x + step.x > b.min.x && body.min.z + step.z < b.max.z && body.max.z + step.z > b.min.z;
-                    if (above && (bottom >= b.max.y - 0.01f || body.center.y >= b.max.y) && lowest < b.max.y)
+                    if (above && (bottom >= b.max.y - 0.01f || body.center.y >= b.max.y) && lowest < b.max.y && !own.Contains(c) && c.attachedRigidbody != rb)
                     {
                         lowest = b.max.y;
                         v.y = 0f;
@@ -64,14 +64,18 @@ namespace StandIn
         private static void Triggers(List<Collider> colliders)
         {
             HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
-            foreach (Collider a in colliders.Where(c => c.attachedRigidbody != null))
-                foreach (Collider t in colliders)
+            Dictionary<Collider, Rigidbody> body = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
+            List<Collider> triggers = colliders.Where(c => c.isTrigger).ToList();
+            foreach (Collider a in colliders.Where(c => body[c] != null))
+            {
+                Bounds box = a.bounds;
+                foreach (Collider t in a.isTrigger ? colliders : triggers)
                 {
-                    if (t == a || !(t.isTrigger || a.isTrigger) || t.attachedRigidbody == a.attachedRigidbody) continue;
-                    if (!a.bounds.Intersects(t.bounds)) continue;
+                    if (t == a || body[t] == body[a] || !box.Intersects(t.bounds)) continue;
                     KeyValuePair<Collider, Collider> pair = t.GetInstanceID() < a.GetInstanceID() ? new KeyValuePair<Collider, Collider>(t, a) : new KeyValuePair<Collider, Collider>(a, t);
                     if (now.Add(pair) && !touching.Contains(pair)) Send(pair, "OnTriggerEnter");
                 }
+            }
             foreach (KeyValuePair<Collider, Collider> pair in touching.Where(p => !now.Contains(p)).ToList())
                 if (Live(pair.Key) && Live(pair.Value)) Send(pair, "OnTriggerExit");
             touching = now;
