@@ -65,10 +65,10 @@ namespace Player
             GameObject overlay = UI("PauseOverlay", canvas);
             overlay.AddComponent<Image>();
             Add<GamePauseController>(Obj("GamePauseController"), "menusThatPauseCity", new[] { cinemaMenu }, "pauseOverlay", overlay);
-            Add<CityComputer>(Cube("Computer", null, new Vector3(-20f, 0.5f, 20f)), "player", p);
+            Add<CityComputer>(Cube("Computer", null, new Vector3(-20f, 0.5f, 120f)), "player", p);
             Cube("Seabed", null, new Vector3(0f, -20.5f, 0f), new Vector3(3000f, 1f, 3000f));
-            Cube("Curb", null, new Vector3(20f, 0.15f, -20f), new Vector3(4f, 0.3f, 1f));
-            Cube("Wall", null, new Vector3(30f, 1.5f, -20f), new Vector3(4f, 3f, 1f));
+            Cube("Curb", null, new Vector3(20f, 0.15f, 100f), new Vector3(4f, 0.3f, 1f));
+            Cube("Wall", null, new Vector3(30f, 1.5f, 100f), new Vector3(4f, 3f, 1f));
         }
 
         private static FixedJoystick Stick(string name, Transform parent, Vector3 position)
@@ -99,7 +99,7 @@ namespace Player
 
         private static void Vehicle(Transform canvas, GameObject player, Camera cam, PlayerController controller, PlayerWASDController wasd)
         {
-            GameObject car = Obj("Vehicle", null, new Vector3(30f, 0.5f, 0f));
+            GameObject car = Obj("Vehicle", null, new Vector3(30f, 0.5f, 120f));
             Transform c = car.transform;
             Cube("Body", c, null, new Vector3(4f, 1f, 2f));
             GameObject panel = UI("VehiclePanel", canvas);
@@ -115,8 +115,8 @@ namespace Player
         private static void Train(GameObject player)
         {
             Transform points = Obj("TrainPoints").transform;
-            Transform[] stops = { Obj("P1", points, new Vector3(-60f, 1f, 40f)).transform, Obj("P2", points, new Vector3(-20f, 1f, 40f)).transform,
-                Obj("P3", points, new Vector3(-20f, 1f, 80f)).transform, Obj("P4", points, new Vector3(-60f, 1f, 80f)).transform };
+            Transform[] stops = { Obj("P1", points, new Vector3(-60f, 1f, 140f)).transform, Obj("P2", points, new Vector3(-20f, 1f, 140f)).transform,
+                Obj("P3", points, new Vector3(-20f, 1f, 180f)).transform, Obj("P4", points, new Vector3(-60f, 1f, 180f)).transform };
             GameObject train = Obj("Train", null, stops[0].position);
             Rigidbody body = train.AddComponent<Rigidbody>();
             body.isKinematic = true;
@@ -135,8 +135,8 @@ namespace Player
         {
             Transform points = Obj("TeleportPoints").transform;
             TeleportManager manager = Add<TeleportManager>(Obj("TeleportManager"), "player", player,
-                "cinemaPoint", Obj("CinemaPoint", points, new Vector3(60f, 0f, 56f)), "concertPoint", Obj("ConcertPoint", points, new Vector3(-100f, 0f, 100f)),
-                "mallPoint", Obj("MallPoint", points, new Vector3(100f, 0f, -100f)), "parkPoint", Obj("ParkPoint", points, new Vector3(-100f, 0f, -100f)));
+                "cinemaPoint", Obj("CinemaPoint", points, new Vector3(60f, 0f, 156f)), "concertPoint", Obj("ConcertPoint", points, new Vector3(-100f, 0f, 200f)),
+                "mallPoint", Obj("MallPoint", points, new Vector3(100f, 0f, 200f)), "parkPoint", Obj("ParkPoint", points, new Vector3(0f, 0f, 250f)));
             Transform panel = UI("TeleportPanel", canvas).transform;
             Button("CinemaButton", panel, "Cinema", manager.GoToCinema);
             Button("ConcertButton", panel, "Concert", manager.GoToConcert);
@@ -181,7 +181,7 @@ namespace Player
         /// <summary>The cinema building, its screen, sound and audio zone, and its menu (returned, hidden at start).</summary>
         private static GameObject Cinema(Transform canvas)
         {
-            GameObject cinema = Obj("Cinema", null, new Vector3(60f, 0f, 60f));
+            GameObject cinema = Obj("Cinema", null, new Vector3(60f, 0f, 160f));
             Transform c = cinema.transform;
             AudioSource music = Obj("CityMusic").AddComponent<AudioSource>();
             music.playOnAwake = false;
@@ -226,7 +226,7 @@ namespace Player
             Transform wallet = Obj("WalletCoins").transform;
             for (int i = 1; i <= 3; i++)
             {
-                GameObject w = Cube("WalletCoin" + i, wallet, new Vector3(-10f - 2f * i, 1.5f, -10f), new Vector3(0.6f, 0.6f, 0.1f));
+                GameObject w = Cube("WalletCoin" + i, wallet, new Vector3(-10f - 2f * i, 1.5f, 110f), new Vector3(0.6f, 0.6f, 0.1f));
                 w.GetComponent<BoxCollider>().isTrigger = true;
                 w.AddComponent<CoinCollect>();
             }

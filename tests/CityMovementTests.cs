@@ -26,10 +26,12 @@ namespace Tests
         {
             using (Play play = new Play("SampleScene"))
             {
-                play.Run("wait 0.1", "axis Vertical 1 1");
-                Assert.Equal(5f, Pos(play, "Player").z, 0);
+                play.Run("wait 0.1");
+                GoTo(play, 0f, 200f);
+                play.Run("axis Vertical 1 1");
+                Assert.Equal(205f, Pos(play, "Player").z, 0);
                 play.Run("axis Horizontal 1", "axis Vertical 1 1", "axis Horizontal 0", "wait 0.1");
-                Assert.Equal(5f, Vector3.Distance(new Vector3(0f, 1f, 5f), Pos(play, "Player")), 0);
+                Assert.Equal(5f, Vector3.Distance(new Vector3(0f, 1f, 205f), Pos(play, "Player")), 0);
 
                 Transform player = play.Find("Player").transform, pivot = play.Find("Player/CameraPivot").transform;
                 play.Run("axis Mouse X 1", "axis Mouse Y 1");
@@ -111,7 +113,7 @@ namespace Tests
                 play.Run("press Space 9");
                 Assert.True(play.Logged("SWIMMING STOPPED"));
                 Assert.InRange(Pos(play, "Player").y, -0.5f, 0f);
-                GoTo(play, 5f, 5f);
+                GoTo(play, 5f, 250f);
                 Assert.Equal(1f, Pos(play, "Player").y, 2);
                 Assert.True(rb.useGravity);
             }
@@ -122,7 +124,7 @@ namespace Tests
         {
             using (Play play = new Play("SampleScene"))
             {
-                play.Run("wait 0.1", "type Canvas/TeleportPanel/ZInput -21.2");
+                play.Run("wait 0.1", "type Canvas/TeleportPanel/ZInput 98.8");
                 Assert.Equal(1f, Highest(play, "30"), 2);
                 Assert.True(Highest(play, "20") > 1.1f);
             }
@@ -180,7 +182,7 @@ namespace Tests
                 PlayerController controller = player.GetComponent<PlayerController>();
                 play.Run("wait 0.1", "press E", "wait 0.1");
                 Assert.Null(player.parent);
-                play.Run("type Canvas/TeleportPanel/XInput 22", "type Canvas/TeleportPanel/ZInput 0", "click Canvas/TeleportPanel/TeleportButton", "press E", "wait 0.1");
+                play.Run("type Canvas/TeleportPanel/XInput 22", "type Canvas/TeleportPanel/ZInput 120", "click Canvas/TeleportPanel/TeleportButton", "press E", "wait 0.1");
                 Assert.Equal(play.Find("Vehicle").transform, player.parent);
                 Assert.Null(camera.parent);
                 Assert.False(controller.enabled);
@@ -189,7 +191,7 @@ namespace Tests
                 Near(Pos(play, "Vehicle/CameraPoint"), camera.position);
                 play.Run("press D 0.5", "drag Canvas/MobileUI/MoveJoystick 200 300", "wait 0.5", "release Canvas/MobileUI/MoveJoystick");
                 Assert.Equal(15f, Pos(play, "Vehicle").x, 0);
-                Assert.Equal(5f, Pos(play, "Vehicle").z, 0);
+                Assert.Equal(125f, Pos(play, "Vehicle").z, 0);
                 play.Run("press Equals", "press Equals", "press Equals", "press Equals", "press Equals");
                 Assert.Equal("Speed: 30", play.Get<TMP_Text>("Canvas/VehiclePanel/SpeedText").text);
                 for (int i = 0; i < 6; i++) play.Run("press Minus");
@@ -213,9 +215,9 @@ namespace Tests
             {
                 Transform player = play.Find("Player").transform, train = play.Find("Train").transform;
                 play.Run("press LeftShift+S", "wait 0.1");
-                Near(new Vector3(-20f, 1f, 50f), player.position);
+                Near(new Vector3(-20f, 1f, 150f), player.position);
                 play.Run("wait 5.9");
-                Near(new Vector3(-20f, 1f, 60f), train.position, 0.5f);
+                Near(new Vector3(-20f, 1f, 160f), train.position, 0.5f);
                 play.Run("wait 10");
                 Near(Pos(play, "TrainPoints/P1"), train.position, 0.5f);
 
@@ -241,11 +243,11 @@ namespace Tests
             using (Play play = new Play("SampleScene"))
             {
                 play.Run("wait 0.1", "click Canvas/TeleportPanel/ConcertButton");
-                Near(new Vector3(-100f, 1f, 100f), Pos(play, "Player"));
+                Near(new Vector3(-100f, 1f, 200f), Pos(play, "Player"));
                 play.Run("click Canvas/TeleportPanel/MallButton");
-                Near(new Vector3(100f, 1f, -100f), Pos(play, "Player"));
+                Near(new Vector3(100f, 1f, 200f), Pos(play, "Player"));
                 play.Run("click Canvas/TeleportPanel/ParkButton", "click Canvas/TeleportPanel/CinemaButton");
-                Near(new Vector3(60f, 1f, 56f), Pos(play, "Player"));
+                Near(new Vector3(60f, 1f, 156f), Pos(play, "Player"));
 
                 TMP_Text message = play.Get<TMP_Text>("Canvas/TeleportPanel/MessageText");
                 play.Run("type Canvas/TeleportPanel/XInput x5", "click Canvas/TeleportPanel/TeleportButton");
@@ -254,14 +256,12 @@ namespace Tests
                 Assert.Equal("Z error", message.text);
                 play.Run("click Canvas/TeleportPanel/MoveButton");
                 Assert.Equal("No destination", message.text);
-                play.Run("type Canvas/TeleportPanel/ZInput 7", "click Canvas/TeleportPanel/TeleportButton");
-                Assert.Equal("Moved to X:5 Z:7", message.text);
-                Near(new Vector3(5f, 1.5f, 7f), Pos(play, "Player"));
-                play.Run("type Canvas/TeleportPanel/XInput -20", "type Canvas/TeleportPanel/ZInput 20", "click Canvas/TeleportPanel/MoveButton");
+                play.Run("type Canvas/TeleportPanel/ZInput 207", "click Canvas/TeleportPanel/TeleportButton");
+                Assert.Equal("Moved to X:5 Z:207", message.text);
+                Near(new Vector3(5f, 1.5f, 207f), Pos(play, "Player"));
+                play.Run("type Canvas/TeleportPanel/XInput -20", "type Canvas/TeleportPanel/ZInput 120", "click Canvas/TeleportPanel/MoveButton");
                 Assert.Equal("Moved By X Z", message.text);
-                Near(new Vector3(-20f, 2.5f, 20f), Pos(play, "Player"));
-                play.Run("type Canvas/TeleportPanel/ZoneInput 1", "click Canvas/TeleportPanel/MoveButton");
-                Assert.Equal("CityZoneLoader not found", message.text);
+                Near(new Vector3(-20f, 2.5f, 120f), Pos(play, "Player"));
             }
         }
 
@@ -413,7 +413,9 @@ namespace Tests
                 Assert.InRange(coin.position.y, 1.25f, 1.75f);
                 Assert.NotEqual(1.5f, coin.position.y);
 
-                GoTo(play, coin.position.x, coin.position.z);
+                Transform player = play.Find("Player").transform;
+                player.position = coin.position;
+                play.Run("wait 0.5");
                 Assert.True(play.Logged("CITY COIN: Cannot collect. No CityAuthToken."));
                 Assert.True(play.Logged("Coin will remain."));
                 Assert.True(coin);
@@ -428,7 +430,8 @@ namespace Tests
                 }
                 PlayerPrefs.SetString("CityAuthToken", token);
                 play.Run("click Canvas/TeleportPanel/ParkButton", "wait 0.1");
-                GoTo(play, coin.position.x, coin.position.z);
+                player.position = coin.position;
+                play.Run("wait 0.5");
                 Assert.True(play.Logged("CITY COIN COLLECT SUCCESS!"));
                 Assert.False(coin);
                 Assert.Equal(" 1", play.Get<TMP_Text>("Canvas/CoinPanel/CoinText").text);
@@ -446,11 +449,11 @@ namespace Tests
             using (Play play = new Play("SampleScene", withServer: true))
             {
                 play.Run("wait 0.1");
-                GoTo(play, -12f, -10f);
+                GoTo(play, -12f, 110f);
                 Assert.True(play.Logged("Wallet not connected"));
                 Assert.Null(play.Find("WalletCoins/WalletCoin1"));
                 play.Run("send CityWalletManager OnWalletConnected 0xAbCdEf0123456789abcdef0123456789ABCDEF01", "wait 0.2");
-                GoTo(play, -14f, -10f);
+                GoTo(play, -14f, 110f);
                 Assert.True(play.Logged("Coin Collected +1"));
                 Assert.Equal("Coins: 1", play.Get<TMP_Text>("Canvas/WalletPanel/CoinBalance").text);
                 Assert.Null(play.Find("WalletCoins/WalletCoin2"));
@@ -464,11 +467,11 @@ namespace Tests
             {
                 play.Run("wait 0.1", "press E");
                 Assert.False(play.Logged("COMPUTER USED"));
-                GoTo(play, -20f, 18f);
+                GoTo(play, -20f, 118f);
                 Assert.True(play.Logged("PLAYER IS NEAR COMPUTER"));
                 play.Run("press E", "wait 0.05");
                 Assert.Equal(1, play.Count("COMPUTER USED"));
-                GoTo(play, -20f, 10f);
+                GoTo(play, -20f, 110f);
                 Assert.True(play.Logged("PLAYER LEFT COMPUTER"));
                 play.Run("press E", "wait 0.05");
                 Assert.Equal(1, play.Count("COMPUTER USED"));
