@@ -115,8 +115,8 @@ namespace Player
         private static void Train(GameObject player)
         {
             Transform points = Obj("TrainPoints").transform;
-            Transform[] stops = { Obj("P1", points, new Vector3(-60f, 1f, 140f)).transform, Obj("P2", points, new Vector3(-20f, 1f, 140f)).transform,
-                Obj("P3", points, new Vector3(-20f, 1f, 180f)).transform, Obj("P4", points, new Vector3(-60f, 1f, 180f)).transform };
+            Transform[] stops = { Obj("P1", points, new Vector3(-60f, 1f, 140f)).transform, Obj("P2", points, new Vector3(-40f, 1f, 140f)).transform,
+                Obj("P3", points, new Vector3(-40f, 1f, 160f)).transform, Obj("P4", points, new Vector3(-60f, 1f, 160f)).transform };
             GameObject train = Obj("Train", null, stops[0].position);
             Rigidbody body = train.AddComponent<Rigidbody>();
             body.isKinematic = true;
@@ -171,7 +171,7 @@ namespace Player
             sun.type = LightType.Directional;
             Light moon = Obj("Moon").AddComponent<Light>();
             moon.type = LightType.Directional;
-            DayNightCycle cycle = Add<DayNightCycle>(Obj("DayNightCycle"), "daySpeed", 10f, "sun", sun, "moon", moon);
+            DayNightCycle cycle = Add<DayNightCycle>(Obj("DayNightCycle"), "daySpeed", 30f, "sun", sun, "moon", moon);
             Transform bar = UI("TopBar", canvas).transform;
             Add<CityTopBar>(bar.gameObject, "dayNight", cycle, "player", player, "zoneLoader", Object.FindObjectOfType<CityZoneLoader>(true),
                 "cityTimeText", Label("TimeText", bar), "dayNightText", Label("DayNightText", bar),

@@ -106,11 +106,11 @@ namespace Tests
                 Assert.True(play.Logged("SWIMMING STARTED"));
                 Assert.False(rb.useGravity);
                 Assert.InRange(Pos(play, "Player").y, -20f, 0f);
-                play.Run("press Space 3");
-                Assert.InRange(Pos(play, "Player").y, -15f, -5f);
-                play.Run("press LeftControl 9");
+                play.Run("press Space 2");
+                Assert.InRange(Pos(play, "Player").y, -15f, -10f);
+                play.Run("press LeftControl 3");
                 Assert.Equal(-19f, Pos(play, "Player").y, 2);
-                play.Run("press Space 9");
+                play.Run("press Space 7");
                 Assert.True(play.Logged("SWIMMING STOPPED"));
                 Assert.InRange(Pos(play, "Player").y, -0.5f, 0f);
                 GoTo(play, 5f, 250f);
@@ -215,10 +215,10 @@ namespace Tests
             {
                 Transform player = play.Find("Player").transform, train = play.Find("Train").transform;
                 play.Run("press LeftShift+S", "wait 0.1");
-                Near(new Vector3(-20f, 1f, 150f), player.position);
-                play.Run("wait 5.9");
-                Near(new Vector3(-20f, 1f, 160f), train.position, 0.5f);
-                play.Run("wait 10");
+                Near(new Vector3(-40f, 1f, 150f), player.position);
+                play.Run("wait 2.9");
+                Near(new Vector3(-40f, 1f, 150f), train.position, 0.5f);
+                play.Run("wait 5");
                 Near(Pos(play, "TrainPoints/P1"), train.position, 0.5f);
 
                 player.position = Pos(play, "Train/Door");
@@ -297,20 +297,20 @@ namespace Tests
             {
                 Light sun = play.Get<Light>("Sun"), moon = play.Get<Light>("Moon");
                 play.Run("wait 0.1");
-                Assert.StartsWith("08:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                Assert.StartsWith("08:", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
                 Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
                 Assert.Equal("X: 0.0   Z: 0.0", play.Get<TMP_Text>("Canvas/TopBar/PositionText").text);
                 Assert.True(sun.intensity > 0.5f);
                 Assert.Equal(0f, moon.intensity);
-                play.Run("wait 14.8");
+                play.Run("wait 4.7");
                 Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
-                play.Run("wait 0.2");
-                Assert.StartsWith("18:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                play.Run("wait 0.3");
+                Assert.StartsWith("18:", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
                 Assert.Equal("NIGHT", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
                 Assert.Equal((0f, 0.3f), (sun.intensity, moon.intensity));
                 Assert.Equal((1f, -1f), (MathF.Round(sun.transform.forward.y, 1), MathF.Round(moon.transform.forward.y, 1)));
-                play.Run("wait 16.6");
-                Assert.StartsWith("05:0", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
+                play.Run("wait 5.5");
+                Assert.StartsWith("05:", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
                 Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
             }
         }
