@@ -1794,6 +1794,7 @@ if (player != null)
                 avatar.prefab,
                 SelectAvatar
             );
+            CreateAvatarPreview(button, avatar);
         }
         else
         {
