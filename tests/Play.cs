@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Player;
 using UnityEngine;
@@ -34,13 +35,14 @@ namespace Tests
 
         public void StartServer()
         {
-            (server, ServerUrl) = GameServerApp.StartAsync().GetAwaiter().GetResult();
+            // Off the loop's SynchronizationContext, which nothing pumps while the test waits here.
+            (server, ServerUrl) = Task.Run(GameServerApp.StartAsync).GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable("CITY_SERVER", ServerUrl);
         }
 
         public void StopServer()
         {
-            server?.StopAsync().GetAwaiter().GetResult();
+            if (server != null) Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
             server = null;
         }
 

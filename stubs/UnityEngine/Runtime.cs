@@ -44,7 +44,8 @@ namespace UnityEngine
     public static class Application
     {
         public static event Action<string> UrlOpened;
-        public static string persistentDataPath { get { return Settings.DataFolder; } }
+        /// <summary>The folder exists, as in Unity.</summary>
+        public static string persistentDataPath { get { return Directory.CreateDirectory(Settings.DataFolder).FullName; } }
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Player_Data"); } }
         public static bool isMobilePlatform { get { return Environment.GetEnvironmentVariable("CITY_MOBILE") == "1"; } }
         public static bool isPlaying { get { return true; } }

@@ -245,10 +245,21 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool enabled { get; set; }
         public float weight { get; set; }
+        internal Animation owner;
     }
     public sealed class Animation : Behaviour, IEnumerable
     {
-        private readonly List<AnimationState> states = new List<AnimationState>();
+        private List<AnimationState> list = new List<AnimationState>();
+        /// <summary>The states of this component: a clone gets its own copies of the source's states.</summary>
+        private List<AnimationState> states
+        {
+            get
+            {
+                if (list.Count > 0 && !ReferenceEquals(list[0].owner, this))
+                    list = list.Select(s => new AnimationState { owner = this, clip = s.clip, name = s.name, speed = s.speed, wrapMode = s.wrapMode }).ToList();
+                return list;
+            }
+        }
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
@@ -257,7 +268,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip c, string newName)
         {
             states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState { clip = c, name = newName, wrapMode = c.wrapMode });
+            states.Add(new AnimationState { owner = this, clip = c, name = newName, wrapMode = c.wrapMode });
         }
         public int GetClipCount() { return states.Count; }
         public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
