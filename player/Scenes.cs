@@ -35,14 +35,13 @@ namespace Player
 
         public static AuthPanels Auth(Transform canvas)
         {
-            GameObject account = UI("AccountPanel", canvas);
             return new AuthPanels
             {
-                Login = UI("LoginPanel", account.transform, false),
-                Register = UI("RegisterPanel", account.transform, false),
-                Profile = UI("ProfilePanel", account.transform, false),
-                EditProfile = UI("EditProfilePanel", account.transform, false),
-                LoggedInAuth = UI("LoggedInAuthPanel", account.transform, false),
+                Login = UI("LoginPanel", canvas, false),
+                Register = UI("RegisterPanel", canvas, false),
+                Profile = UI("ProfilePanel", canvas, false),
+                EditProfile = UI("EditProfilePanel", canvas, false),
+                LoggedInAuth = UI("LoggedInAuthPanel", canvas, false),
             };
         }
 
@@ -54,7 +53,7 @@ namespace Player
             GameObject controllers = Obj("MenuControllers");
             GameObject mainMenu = UI("MainMenu", c);
             AuthPanels auth = Auth(c);
-            GameObject account = auth.Login.transform.parent.gameObject;
+            GameObject account = UI("AccountPanel", c);
 
             OpenAuthMenuButton openAuth = Add<OpenAuthMenuButton>(controllers, "mainMenu", mainMenu, "loginPanel", auth.Login,
                 "registerPanel", auth.Register, "loggedInAuthPanel", auth.LoggedInAuth);

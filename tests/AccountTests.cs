@@ -9,7 +9,7 @@ namespace Tests
 {
     public class AccountTests
     {
-        private const string A = "Canvas/AccountPanel/", L = A + "LoginPanel/", R = A + "RegisterPanel/", E = A + "EditProfilePanel/";
+        private const string A = "Canvas/", L = A + "LoginPanel/", R = A + "RegisterPanel/", E = A + "EditProfilePanel/";
 
         private static string Text(Play play, string path) { return play.Get<TMP_Text>(path).text; }
 
@@ -104,7 +104,7 @@ namespace Tests
         {
             using (Play play = new Play("1_CityMenu", true))
             {
-                play.Run("wait 0.1", "click " + A + "Tabs/RegisterTab", "click Canvas/OpenAuthButton");
+                play.Run("wait 0.1", "click Canvas/AccountPanel/Tabs/RegisterTab", "click Canvas/OpenAuthButton");
                 Assert.True(play.Find(L).activeSelf);
                 Assert.False(play.Find(R).activeSelf);
 
@@ -116,7 +116,7 @@ namespace Tests
                 play.Run("click " + A + "LoggedInAuthPanel/LogoutButton");
                 Assert.Equal("", PlayerPrefs.GetString("CityAuthToken"));
                 Assert.Equal(0, PlayerPrefs.GetInt("CityUserID"));
-                Assert.True(play.Find(L).activeSelf);
+                Assert.True(play.Find(L).activeInHierarchy);
                 Assert.False(play.Find(A + "LoggedInAuthPanel").activeSelf);
                 Assert.False(play.Find("Canvas/LoggedInMenu").activeSelf);
             }

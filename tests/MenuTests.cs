@@ -60,17 +60,17 @@ namespace Tests
             {
                 play.Run("click Canvas/MainMenu/AccountButton");
                 Assert.False(play.Find("Canvas/MainMenu").activeSelf);
-                Assert.True(play.Find("Canvas/AccountPanel/LoginPanel").activeSelf);
+                Assert.True(play.Find("Canvas/LoginPanel").activeSelf);
 
                 play.Run("click Canvas/AccountPanel/Tabs/RegisterTab");
-                Assert.True(play.Find("Canvas/AccountPanel/RegisterPanel").activeSelf);
-                Assert.False(play.Find("Canvas/AccountPanel/LoginPanel").activeSelf);
+                Assert.True(play.Find("Canvas/RegisterPanel").activeSelf);
+                Assert.False(play.Find("Canvas/LoginPanel").activeSelf);
                 play.Run("click Canvas/AccountPanel/Tabs/EditProfileTab");
-                Assert.True(play.Find("Canvas/AccountPanel/EditProfilePanel").activeSelf);
-                Assert.False(play.Find("Canvas/AccountPanel/RegisterPanel").activeSelf);
+                Assert.True(play.Find("Canvas/EditProfilePanel").activeSelf);
+                Assert.False(play.Find("Canvas/RegisterPanel").activeSelf);
 
                 play.Run("click Canvas/AccountPanel/Tabs/CloseAuthButton");
-                Assert.False(play.Find("Canvas/AccountPanel/LoginPanel").activeSelf);
+                Assert.False(play.Find("Canvas/LoginPanel").activeSelf);
                 play.Run("click Canvas/AccountPanel/Tabs/CloseButton");
                 Assert.False(play.Find("Canvas/AccountPanel").activeSelf);
             }
