@@ -121,6 +121,13 @@ namespace Tests
                     Assert.Equal(new Vector3(6f, 1.7f, 4f), remote.transform.position);
                     string online = play.Get<TMP_Text>("Canvas/OnlinePlayersDebug").text;
                     Assert.Contains("ID: 1\nAVATAR: Unknown\nPOS: (6.00, 1.70, 4.00)", online);
+                    Assert.True(play.Logged("TEMP REMOTE AVATAR CREATED = male_03"));
+
+                    early.Send("{\"type\":\"position\",\"x\":6,\"y\":2,\"z\":4,\"rotation\":45,\"avatar_id\":\"female_01\"}");
+                    SettleUntil(play, () => play.Logged("REMOTE AVATAR CREATED = female_01"));
+                    Assert.NotSame(remote, play.Find("RemotePlayer_1"));
+                    Assert.False(remote);
+                    Assert.Contains("ID: 1\nAVATAR: female_01\n", play.Get<TMP_Text>("Canvas/OnlinePlayersDebug").text);
                 }
                 SettleUntil(play, () => Remotes() == 1);
                 Assert.Equal(1, Remotes());
