@@ -18,16 +18,9 @@ namespace Player
             Engine.RegisterScene("Samples", Samples);
         }
 
-        private static Camera MainCamera()
-        {
-            GameObject cam = Obj("Main Camera", null, new Vector3(0f, 1f, -10f));
-            cam.tag = "MainCamera";
-            return cam.AddComponent<Camera>();
-        }
-
         private static void GameAA()
         {
-            MainCamera().gameObject.AddComponent<SetCameraColor>();
+            Scenes.Camera().gameObject.AddComponent<SetCameraColor>();
             Add<Constant>(Obj("Constant"), "BackgroundColor", new Color(0.1f, 0.2f, 0.3f), "DotColor", new Color(0.9f, 0.8f, 0.1f));
             Obj("LevelManager").AddComponent<LevelManager>();
             Obj("IntroMenu").AddComponent<IntroMenu>();
@@ -55,7 +48,7 @@ namespace Player
 
         private static void GameCenter()
         {
-            MainCamera();
+            Scenes.Camera();
             GameObject spawn = Obj("SpawnPoint", null, new Vector3(40f, 1f, 25f));
             spawn.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             Cube("Floor", null, new Vector3(40f, -0.5f, 25f), new Vector3(50f, 1f, 50f));
@@ -74,7 +67,7 @@ namespace Player
 
         private static void Samples()
         {
-            MainCamera();
+            Scenes.Camera();
             GameObject samples = Obj("Samples");
             Transform canvas = Canvas("Canvas").transform;
 

@@ -20,7 +20,7 @@ namespace Player
             GameScenes.Register();
         }
 
-        private static Camera Camera()
+        internal static Camera Camera()
         {
             GameObject cam = Obj("Main Camera", null, new Vector3(0f, 1f, -10f));
             cam.tag = "MainCamera";
