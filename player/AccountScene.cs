@@ -38,11 +38,21 @@ namespace Player
                 Avatar("female_01", "female"), Avatar("female_02", "female") };
         }
 
+        /// <summary>The avatar's legacy Animation with its walk clip (an empty placeholder clip), named as PlayerWASDController looks for it.</summary>
+        private static GameObject Walker(GameObject avatar, string clipName)
+        {
+            AnimationClip walk = new AnimationClip { name = clipName, legacy = true, length = 1f };
+            Animation animation = avatar.AddComponent<Animation>();
+            animation.AddClip(walk, clipName);
+            animation.clip = walk;
+            return avatar;
+        }
+
         private static AvatarDefinition Avatar(string id, string gender)
         {
             return new AvatarDefinition
             {
-                id = id, gender = gender, prefab = Prefab(() => Cube("Avatar_" + id)),
+                id = id, gender = gender, prefab = Prefab(() => Walker(Cube("Avatar_" + id), gender == "female" ? "mixamo.com" : "Take 001")),
                 playerPosition = new Vector3(0f, -0.1f, 0f), playerRotation = new Vector3(0f, 180f, 0f), playerScale = new Vector3(0.6f, 1.8f, 0.4f)
             };
         }

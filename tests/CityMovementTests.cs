@@ -262,6 +262,13 @@ namespace Tests
                 play.Run("type Canvas/TeleportPanel/XInput -20", "type Canvas/TeleportPanel/ZInput 120", "click Canvas/TeleportPanel/MoveButton");
                 Assert.Equal("Moved By X Z", message.text);
                 Near(new Vector3(-20f, 2.5f, 120f), Pos(play, "Player"));
+                Transform block = play.Find("CityBlockGenerator").transform.GetChild(0);
+                play.Run("type Canvas/TeleportPanel/ZoneInput 1", "type Canvas/TeleportPanel/PlotInput 3", "click Canvas/TeleportPanel/MoveButton");
+                Assert.Equal("Moved To Plot", message.text);
+                Assert.Equal((block.Find("z03").position.x, block.Find("z03").position.z), (Pos(play, "Player").x, Pos(play, "Player").z));
+                play.Run("type Canvas/TeleportPanel/PlotInput x", "click Canvas/TeleportPanel/MoveButton");
+                Assert.Equal("Moved To Zone", message.text);
+                Assert.Equal((block.position.x, block.position.z), (Pos(play, "Player").x, Pos(play, "Player").z));
             }
         }
 
@@ -300,6 +307,7 @@ namespace Tests
                 Assert.StartsWith("08:", play.Get<TMP_Text>("Canvas/TopBar/TimeText").text);
                 Assert.Equal("DAY", play.Get<TMP_Text>("Canvas/TopBar/DayNightText").text);
                 Assert.Equal("X: 0.0   Z: 0.0", play.Get<TMP_Text>("Canvas/TopBar/PositionText").text);
+                Assert.Equal("ZONE: 0, 0", play.Get<TMP_Text>("Canvas/TopBar/ZoneText").text);
                 Assert.True(sun.intensity > 0.5f);
                 Assert.Equal(0f, moon.intensity);
                 play.Run("wait 4.7");
@@ -491,6 +499,37 @@ namespace Tests
                 music.Stop();
                 play.Run("touch", "press Mouse0", "wait 0.05");
                 Assert.False(music.isPlaying);
+            }
+        }
+
+        [Fact]
+        public void WasdWalksAndTurnsWithTheWalkClipAndHoldsTheIdlePoseAndIsIgnoredWhenMounted()
+        {
+            using (Play play = new Play("SampleScene"))
+            {
+                PlayerPrefs.SetString("SelectedAvatarID", "male_01");
+                play.Run("wait 0.1");
+                Transform player = play.Find("Player").transform;
+                AnimationState walk = play.Get<Animation>("Player/AvatarRoot/PlayerAvatar_male_01")["Take 001"];
+                Assert.Equal((0f, 0f), (walk.speed, walk.time));
+                play.Run("press W 1");
+                Assert.Equal(4f, player.position.z, 0);
+                play.Run("press W 0.5");
+                Assert.True(walk.enabled && walk.speed > 0f && walk.time > 0.5f);
+                play.Run("wait 0.1");
+                Assert.Equal((0f, 0f), (walk.speed, walk.time));
+                play.Run("press D 0.75");
+                Assert.InRange(player.eulerAngles.y, 88f, 92f);
+                play.Run("press S 0.5");
+                Assert.Equal(-2f, player.position.x, 0);
+
+                GoTo(play, 22f, 120f);
+                play.Run("press E", "wait 0.1");
+                Vector3 seat = player.localPosition;
+                Quaternion facing = player.localRotation;
+                play.Run("press W 0.5", "press A 0.5");
+                Assert.Equal((seat, facing), (player.localPosition, player.localRotation));
+                Assert.Equal(0f, walk.speed);
             }
         }
     }
