@@ -227,20 +227,8 @@ public static class GameServerApp
             });
         });
 
-        api.MapPost("/profile/update", async (HttpRequest request) =>
+        api.MapPost("/profile/update", (HttpRequest request) => ForUserAsync(city, request, (user, fields) =>
         {
-            User user = city.Authenticate(request);
-            if (user == null)
-            {
-                return Unauthorized();
-            }
-
-            Dictionary<string, string> fields = await ReadFieldsAsync(request);
-            if (fields == null)
-            {
-                return BadBody();
-            }
-
             lock (city.Gate)
             {
                 void Set(string key, Action<string> apply)
@@ -264,7 +252,7 @@ public static class GameServerApp
                 user.UpdatedAt = CityState.Now();
                 return Results.Json(new { success = true, user = city.UserJson(user) });
             }
-        });
+        }));
 
         api.MapGet("/chat/users", (HttpRequest request) =>
         {
@@ -294,20 +282,8 @@ public static class GameServerApp
             }
         });
 
-        api.MapPost("/chat/conversation", async (HttpRequest request) =>
+        api.MapPost("/chat/conversation", (HttpRequest request) => ForUserAsync(city, request, (user, fields) =>
         {
-            User user = city.Authenticate(request);
-            if (user == null)
-            {
-                return Unauthorized();
-            }
-
-            Dictionary<string, string> fields = await ReadFieldsAsync(request);
-            if (fields == null)
-            {
-                return BadBody();
-            }
-
             lock (city.Gate)
             {
                 if (!int.TryParse(Field(fields, "user_id"), out int otherId) || otherId == user.Id || city.FindUser(otherId) == null)
@@ -324,22 +300,10 @@ public static class GameServerApp
 
                 return Results.Json(new { success = true, conversation_id = conversation.Id.ToString(CultureInfo.InvariantCulture) });
             }
-        });
+        }));
 
-        api.MapPost("/chat/send", async (HttpRequest request) =>
+        api.MapPost("/chat/send", (HttpRequest request) => ForUserAsync(city, request, (user, fields) =>
         {
-            User user = city.Authenticate(request);
-            if (user == null)
-            {
-                return Unauthorized();
-            }
-
-            Dictionary<string, string> fields = await ReadFieldsAsync(request);
-            if (fields == null)
-            {
-                return BadBody();
-            }
-
             string text = Field(fields, "message").Trim();
 
             lock (city.Gate)
@@ -359,7 +323,7 @@ public static class GameServerApp
                 conversation.Messages.Add(message);
                 return Results.Json(new { success = true, message_id = message.Id.ToString(CultureInfo.InvariantCulture) });
             }
-        });
+        }));
 
         api.MapGet("/chat/messages", (HttpRequest request) =>
         {
@@ -680,6 +644,19 @@ public static class GameServerApp
     internal static IResult Fail(string message)
     {
         return Results.Json(new { success = false, message });
+    }
+
+    /// <summary>Answers a signed-in caller with the fields of its body: 401 without a known token, 400 for a malformed body.</summary>
+    private static async Task<IResult> ForUserAsync(CityState city, HttpRequest request, Func<User, Dictionary<string, string>, IResult> answer)
+    {
+        User user = city.Authenticate(request);
+        if (user == null)
+        {
+            return Unauthorized();
+        }
+
+        Dictionary<string, string> fields = await ReadFieldsAsync(request);
+        return fields == null ? BadBody() : answer(user, fields);
     }
 
     private static IResult BadBody()

@@ -63,7 +63,6 @@ namespace StandIn
         }
 
         public static void RegisterScene(string name, Action builder) { sceneBuilders[name] = builder; }
-        public static bool HasScene(string name) { return sceneBuilders.ContainsKey(name); }
 
         /// <summary>Makes prefabs and other assets: objects made inside are in no scene.</summary>
         public static T Asset<T>(Func<T> make)
@@ -350,7 +349,7 @@ namespace StandIn
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            Coroutine co = new Coroutine { owner = owner, routine = routine };
+            Coroutine co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             if (!owner.gameObject.activeInHierarchy)
             {
@@ -363,9 +362,9 @@ namespace StandIn
             return co;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine)
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co)
         {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == owner && (c == co || (routine != null && c.routine == routine))).ToList())
+            foreach (Coroutine c in coroutines.Where(c => c.owner == owner && c == co).ToList())
             {
                 c.done = true;
                 coroutines.Remove(c);
@@ -473,7 +472,6 @@ namespace StandIn
                 if (Thread.CurrentThread == Thread) d(state);
                 else Post(d, state);
             }
-            public override SynchronizationContext CreateCopy() { return this; }
         }
     }
 

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         /// <summary>Every line logged, with its type; the tests read it.</summary>
         public static event Action<LogType, string> Logged;
-        public static bool isDebugBuild { get { return true; } }
 
         private static void Write(LogType type, object message)
         {
@@ -30,16 +29,7 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, WebGLPlayer = 17, Android = 11, IPhonePlayer = 8 }
 
     public static class Application
     {
@@ -49,11 +39,7 @@ namespace UnityEngine
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Player_Data"); } }
         public static bool isMobilePlatform { get { return Environment.GetEnvironmentVariable("CITY_MOBILE") == "1"; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return isMobilePlatform ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer; } }
         public static string version { get { return "19.0.0"; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static void OpenURL(string url)
         {
             Console.WriteLine("[OpenURL] " + url);
@@ -117,9 +103,7 @@ namespace UnityEngine
         {
             return Values.TryGetValue(key, out string v) && v[0] == 'f' ? float.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
         }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Settings.DataFolder);
@@ -132,14 +116,9 @@ namespace UnityEngine
         public static float time { get { return Engine.TimeNow; } }
         public static float deltaTime { get { return Engine.DeltaTime; } }
         public static float unscaledDeltaTime { get { return timeScale == 0f ? Engine.RealDelta : Engine.DeltaTime / timeScale; } }
-        public static float unscaledTime { get { return Engine.RealTime; } }
-        public static float realtimeSinceStartup { get { return Engine.RealTime; } }
-        public static float timeSinceLevelLoad { get { return Engine.TimeNow; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get { return Engine.TimeNow; } }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get { return Engine.Frame; } }
     }
 
     public enum KeyCode
@@ -153,14 +132,6 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position;
-        public TouchPhase phase;
-    }
-
     public static class Input
     {
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
@@ -170,21 +141,13 @@ namespace UnityEngine
         private static int touches;
         private static int touchFrames;
 
-        public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0f);
-        public static bool anyKeyDown { get { return down.Count > 0 || touchFrames > 0; } }
-        public static bool anyKey { get { return held.Count > 0; } }
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static bool GetButton(string buttonName) { return buttonName == "Jump" && GetKey(KeyCode.Space); }
-        public static bool GetButtonDown(string buttonName) { return buttonName == "Jump" && GetKeyDown(KeyCode.Space); }
         public static int touchCount { get { return touches; } }
-        public static Touch GetTouch(int index) { return new Touch { fingerId = index, position = mousePosition, phase = TouchPhase.Began }; }
 
         // The player's and the tests' side.
         public static void Press(KeyCode key) { if (held.Add(key)) down.Add(key); }
@@ -208,14 +171,10 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public static class Screen
     {
         public static int width { get { return 1920; } }
         public static int height { get { return 1080; } }
-        public static float dpi { get { return 96f; } }
-        public static bool fullScreen { get; set; }
-        public static void SetResolution(int w, int h, bool full) { }
     }
 
     public enum ShadowQuality { Disable, HardOnly, All }
@@ -224,8 +183,6 @@ namespace UnityEngine
         public static int currentLevel { get; private set; } = 2;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static int vSyncCount { get; set; } = 1;
-        public static float shadowDistance { get; set; } = 150f;
-        public static int antiAliasing { get; set; }
         public static string[] names { get { return new[] { "Low", "Medium", "High" }; } }
         public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { currentLevel = index; }
@@ -235,28 +192,13 @@ namespace UnityEngine
     public static class ScalableBufferManager
     {
         public static float widthScaleFactor { get; private set; } = 1f;
-        public static float heightScaleFactor { get; private set; } = 1f;
-        public static void ResizeBuffers(float widthScale, float heightScale) { widthScaleFactor = widthScale; heightScaleFactor = heightScale; }
-    }
-
-    public static class SystemInfo
-    {
-        public static string deviceUniqueIdentifier { get { return "stand-in-device"; } }
-        public static string deviceModel { get { return "stand-in"; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+        public static void ResizeBuffers(float widthScale, float heightScale) { widthScaleFactor = widthScale; }
     }
 
     public class GUIStyle
     {
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
-    public class GUIStyleState
-    {
-        public Color textColor { get; set; }
-    }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public static class GUI
     {
@@ -275,10 +217,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
     }
 }
 
@@ -289,9 +227,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return true; } }
-        public int buildIndex { get { return 0; } }
-        public bool IsValid() { return !string.IsNullOrEmpty(name); }
     }
 
     public static class SceneManager
@@ -300,13 +235,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return new Scene { name = Engine.CurrentScene }; }
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.LoadScene(sceneName); }
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            Engine.LoadScene(sceneName);
-            AsyncOperation op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode) { sceneLoaded?.Invoke(scene, mode); }
         internal static void ClearListeners() { sceneLoaded = null; }
     }

@@ -30,7 +30,6 @@ namespace UnityEngine.Events
         }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
-        public int ListenerCount { get { return listeners.Count; } }
         public void Invoke()
         {
             foreach (KeyValuePair<Object, string> p in persistent.ToArray())
@@ -76,8 +75,6 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
-        public Vector2 delta { get; set; }
-        public int pointerId { get; set; }
     }
     public class EventSystem : UIBehaviour
     {
@@ -117,13 +114,9 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
         public static void ForceUpdateCanvases() { }
     }
 
@@ -131,7 +124,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -142,7 +134,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Material material { get; set; }
     }
     public class MaskableGraphic : Graphic { }
 
@@ -157,8 +148,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
     }
 
     public class RawImage : MaskableGraphic
@@ -169,7 +158,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
         public virtual void Select() { }
         public bool IsInteractable() { return interactable && isActiveAndEnabled; }
     }
@@ -187,7 +175,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public Graphic graphic { get; set; }
         public bool isOn
         {
             get { return on; }
@@ -213,7 +200,6 @@ namespace UnityEngine.UI
         public float minValue { get { return min; } set { min = value; Set(current, true); } }
         public float maxValue { get { return max; } set { max = value; Set(current, true); } }
         public float value { get { return current; } set { Set(value, true); } }
-        public float normalizedValue { get { return Mathf.InverseLerp(min, max, current); } set { value = Mathf.Lerp(min, max, value); } }
         public void SetValueWithoutNotify(float input) { Set(input, false); }
         private void Set(float input, bool notify)
         {
@@ -229,13 +215,11 @@ namespace UnityEngine.UI
     {
         public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; } = 1f;
-        public float horizontalNormalizedPosition { get; set; }
     }
 
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }
 
@@ -243,17 +227,11 @@ namespace TMPro
 {
     using UnityEngine.UI;
 
-    public enum TextAlignmentOptions { Left, Center, Right, TopLeft, Top, TopRight }
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
 
     public class TMP_Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
         public float fontSize { get; set; } = 36f;
-        public TextAlignmentOptions alignment { get; set; }
-        public FontStyles fontStyle { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
-        public bool richText { get; set; } = true;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -267,23 +245,13 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         private string current = "";
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public ContentType contentType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
         public TMP_InputValidator inputValidator { get; set; }
-        public int characterLimit { get; set; }
         public Graphic placeholder { get; set; }
         public TMP_Text textComponent { get; set; }
-        public bool isFocused { get; private set; }
-        public int caretPosition { get; set; }
         public string text
         {
             get { return current; }
@@ -296,18 +264,13 @@ namespace TMPro
                 onValueChanged.Invoke(v);
             }
         }
-        public void SetTextWithoutNotify(string input) { current = input ?? ""; }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { isFocused = false; }
 
         /// <summary>What the user's typing does: the field is cleared, then each key goes through the validator.</summary>
         public void Type(string typed)
         {
-            isFocused = true;
             text = "";
             foreach (char ch in typed)
             {
-                if (characterLimit > 0 && current.Length >= characterLimit) break;
                 if (inputValidator != null)
                 {
                     string t = current;
@@ -315,11 +278,8 @@ namespace TMPro
                     inputValidator.Validate(ref t, ref pos, ch);
                     text = t;
                 }
-                else if (characterValidation == CharacterValidation.Digit && (ch < '0' || ch > '9')) continue;
                 else text = current + ch;
             }
-            isFocused = false;
-            onEndEdit.Invoke(current);
         }
     }
 
@@ -358,8 +318,5 @@ namespace TMPro
         {
             if (captionText != null) captionText.text = current >= 0 && current < options.Count ? options[current].text : "";
         }
-        public void ClearOptions() { options.Clear(); current = 0; RefreshShownValue(); }
-        public void AddOptions(List<string> texts) { foreach (string t in texts) options.Add(new OptionData(t)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> data) { options.AddRange(data); RefreshShownValue(); }
     }
 }

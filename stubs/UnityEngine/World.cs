@@ -24,8 +24,6 @@ namespace UnityEngine
             bounds = b;
         }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; }
-        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-        public void SetTriangles(int[] t, int submesh) { triangles = t; }
         internal Mesh Copy()
         {
             return new Mesh { name = name, vertices = (Vector3[])vertices.Clone(), triangles = (int[])triangles.Clone(), uv = (Vector2[])uv.Clone(), normals = (Vector3[])normals.Clone(), bounds = bounds };
@@ -79,9 +77,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
-        public void SetColor(string propertyName, Color value) { color = value; }
         public void SetFloat(string propertyName, float value) { }
-        public bool HasProperty(string propertyName) { return true; }
     }
     public class Shader : Object
     {
@@ -92,9 +88,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
-        public Material material { get { return sharedMaterial ?? (sharedMaterial = new Material((Shader)null)); } set { sharedMaterial = value; } }
-        public Material[] sharedMaterials { get { return sharedMaterial == null ? new Material[0] : new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
         public virtual Bounds bounds
         {
             get
@@ -103,7 +96,6 @@ namespace UnityEngine
                 return f == null || f.sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Boxes.World(transform, f.sharedMesh.bounds);
             }
         }
-        public bool shadowCastingMode { get; set; }
     }
     public sealed class MeshRenderer : Renderer { }
     public sealed class SkinnedMeshRenderer : Renderer
@@ -116,16 +108,10 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         public byte[] data { get; set; }
         public bool LoadImage(byte[] bytes)
         {
@@ -136,7 +122,6 @@ namespace UnityEngine
             return true;
         }
         public void Apply() { }
-        public void SetPixel(int x, int y, Color c) { }
     }
     public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
     public class RenderTexture : Texture
@@ -145,8 +130,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public bool Create() { return true; }
         public void Release() { }
-        public bool IsCreated() { return true; }
-        public int antiAliasing { get; set; } = 1;
     }
     public class Sprite : Object
     {
@@ -155,7 +138,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
         public static Camera main
@@ -163,17 +145,12 @@ namespace UnityEngine
             get { return Engine.SceneObjects(false).Where(g => g.CompareTag("MainCamera")).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled); }
         }
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
         public void Render() { }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -182,23 +159,15 @@ namespace UnityEngine
             float f = Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
             return new Vector3(Screen.width / 2f + v.x / v.z * f, Screen.height / 2f + v.y / v.z * f, v.z);
         }
-        public Ray ScreenPointToRay(Vector3 p)
-        {
-            float f = Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
-            Vector3 dir = new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, f);
-            return new Ray(transform.position, transform.TransformDirection(dir.normalized));
-        }
     }
 
     public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
     public class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public Color color { get; set; } = Color.white;
-        public LightShadows shadows { get; set; }
     }
 
     public class AudioClip : Object
@@ -212,14 +181,10 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
-        public float spatialBlend { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = true; }
-        public void PlayOneShot(AudioClip clip) { }
     }
     public sealed class AudioListener : Behaviour
     {
@@ -240,11 +205,9 @@ namespace UnityEngine
         public string name { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
-        public float normalizedTime { get { return clip == null || clip.length == 0f ? 0f : time / clip.length; } set { time = value * (clip == null ? 0f : clip.length); } }
         public float length { get { return clip == null ? 0f : clip.length; } }
         public WrapMode wrapMode { get; set; }
         public bool enabled { get; set; }
-        public float weight { get; set; }
         internal Animation owner;
     }
     public sealed class Animation : Behaviour, IEnumerable
@@ -279,16 +242,12 @@ namespace UnityEngine
             if (s == null) return false;
             foreach (AnimationState o in states) o.enabled = false;
             s.enabled = true;
-            s.weight = 1f;
             return true;
         }
-        public bool Play(PlayMode mode) { return Play(); }
         public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
         public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Sample() { }
-        public void CrossFade(string animation) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation); }
         internal void Advance(float dt)
         {
             foreach (AnimationState s in states.Where(s => s.enabled))
@@ -302,7 +261,6 @@ namespace UnityEngine
         internal override void OnRemoved() { Engine.AfterUpdate -= Tick; }
         private void Tick() { if (!destroyed && isActiveAndEnabled && gameObject.InScene) Advance(Time.deltaTime); }
     }
-    public enum PlayMode { StopSameLayer, StopAll }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
@@ -312,15 +270,12 @@ namespace UnityEngine
         None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 
     public struct Ray
     {
         public Vector3 origin;
         public Vector3 direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) { return origin + direction * d; }
     }
 
     public struct RaycastHit
@@ -330,7 +285,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public class Collider : Component
@@ -381,17 +335,13 @@ namespace UnityEngine
     {
         private Vector3 pos;
         public Vector3 velocity { get; set; }
-        public Vector3 linearVelocity { get { return velocity; } set { velocity = value; } }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
         public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public void MovePosition(Vector3 position) { transform.position = position; }
@@ -408,14 +358,12 @@ namespace UnityEngine
             }
         }
         public void Sleep() { velocity = Vector3.zero; }
-        public void WakeUp() { }
         internal override void OnAttached() { PhysicsWorld.Ensure(); }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, out _, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
@@ -472,10 +420,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius)
-        {
-            return Engine.SceneComponents(false).OfType<Collider>().Where(c => c.enabled && (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
-        }
     }
 }
 
@@ -491,7 +435,6 @@ namespace UnityEngine.AI
     public class NavMeshPath
     {
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public Vector3[] corners { get; internal set; } = new Vector3[0];
     }
     public static class NavMesh
     {
@@ -504,7 +447,6 @@ namespace UnityEngine.AI
         public static bool CalculatePath(Vector3 source, Vector3 target, int areaMask, NavMeshPath path)
         {
             path.status = NavMeshPathStatus.PathComplete;
-            path.corners = new[] { source, target };
             return true;
         }
     }
@@ -512,25 +454,17 @@ namespace UnityEngine.AI
     {
         private Vector3? destination;
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
         public bool isStopped { get; set; }
         public bool updateRotation { get; set; } = true;
-        public bool updatePosition { get; set; } = true;
-        public bool autoBraking { get; set; } = true;
         public float radius { get; set; } = 0.5f;
-        public bool isOnNavMesh { get { return true; } }
         public bool pathPending { get { return false; } }
         public bool hasPath { get { return destination.HasValue; } }
         public NavMeshPathStatus pathStatus { get { return destination.HasValue ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
         public Vector3 velocity { get; set; }
-        public Vector3 Destination { get { return destination ?? transform.position; } set { destination = value; } }
         public float remainingDistance { get { return destination.HasValue ? Vector3.Distance(transform.position, destination.Value) : 0f; } }
         public bool SetDestination(Vector3 target) { destination = target; return true; }
         public bool CalculatePath(Vector3 target, NavMeshPath path) { return NavMesh.CalculatePath(transform.position, target, NavMesh.AllAreas, path); }
-        public void ResetPath() { destination = null; velocity = Vector3.zero; }
-        public bool Warp(Vector3 newPosition) { transform.position = newPosition; destination = null; return true; }
         internal override void OnAttached() { Engine.AfterUpdate += Tick; }
         internal override void OnRemoved() { Engine.AfterUpdate -= Tick; }
         private void Tick()
@@ -541,7 +475,7 @@ namespace UnityEngine.AI
             if (to.magnitude <= Mathf.Max(stoppingDistance, 0.001f)) { velocity = Vector3.zero; return; }
             Vector3 step = Vector3.ClampMagnitude(to, speed * Time.deltaTime);
             velocity = Time.deltaTime > 0f ? step / Time.deltaTime : Vector3.zero;
-            if (updatePosition) transform.position += step;
+            transform.position += step;
             if (updateRotation && step.sqrMagnitude > 0f) transform.rotation = Quaternion.LookRotation(step);
         }
     }
@@ -553,7 +487,6 @@ namespace UnityEngine.Video
     using System.Threading;
     using System.Threading.Tasks;
     public enum VideoSource { VideoClip, Url }
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
     public class VideoClip : Object { }
     public class VideoPlayer : Behaviour
     {
@@ -563,17 +496,13 @@ namespace UnityEngine.Video
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public event EventHandler prepareCompleted;
         public event ErrorEventHandler errorReceived;
-        public event EventHandler loopPointReached;
         public VideoSource source { get; set; }
         public string url { get; set; } = "";
         public VideoClip clip { get; set; }
-        public VideoRenderMode renderMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public bool isPrepared { get; protected set; }
         public bool isPlaying { get; protected set; }
-        public bool isPaused { get; protected set; }
         public double time { get; set; }
         public double length { get; protected set; }
         public void Prepare()
@@ -630,9 +559,9 @@ namespace UnityEngine.Video
             return false;
         }
         private static long U(byte[] d, int p, int n) { long v = 0; for (int i = 0; i < n; i++) v = v << 8 | d[p + i]; return v; }
-        public void Play() { if (!isPrepared) Prepare(); isPlaying = true; isPaused = false; }
-        public void Pause() { isPlaying = false; isPaused = true; }
-        public void Stop() { isPlaying = false; isPaused = false; isPrepared = false; time = 0; }
+        public void Play() { if (!isPrepared) Prepare(); isPlaying = true; }
+        public void Pause() { isPlaying = false; }
+        public void Stop() { isPlaying = false; isPrepared = false; time = 0; }
         internal override void OnAttached() { Engine.AfterUpdate += Tick; }
         internal override void OnRemoved() { Engine.AfterUpdate -= Tick; }
         private void Tick()
@@ -640,10 +569,8 @@ namespace UnityEngine.Video
             if (destroyed || !isPrepared || !isPlaying || !isActiveAndEnabled || !gameObject.InScene) return;
             time += Time.deltaTime;
             if (time < length) return;
-            if (isLooping) time -= length;
-            else { time = length; isPlaying = false; }
-            loopPointReached?.Invoke(this);
+            time = length;
+            isPlaying = false;
         }
-        public void SetDirectAudioVolume(ushort track, float volume) { }
     }
 }
