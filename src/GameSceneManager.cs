@@ -11,12 +11,12 @@ public class GameSceneManager : MonoBehaviour
 
     void Awake()
     {
-        // A second copy, e.g. from reloading the starting scene, destroys itself so only one
-        // survives.
+        // A newer copy, e.g. from reloading the city scene, replaces the older one and the
+        // player that it kept, so only the new scene's player survives.
         if (Instance != null && Instance != this)
         {
-            Destroy(gameObject);
-            return;
+            Destroy(Instance.player);
+            Destroy(Instance.gameObject);
         }
         Instance = this;
         DontDestroyOnLoad(gameObject);
@@ -99,7 +99,7 @@ public class GameSceneManager : MonoBehaviour
 
             return;
         }
-        // The persisted player travels back as is; no position is restored here.
+        // The city scene brings its own player, and its manager replaces this one.
         SceneManager.sceneLoaded += OnCityLoaded;
 
         SceneManager.LoadScene(citySceneName);

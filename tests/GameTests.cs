@@ -53,7 +53,14 @@ namespace Tests
                 play.Run("click Canvas/ReturnToCityButton", "wait 0.1");
                 Assert.Equal("SampleScene", Engine.CurrentScene);
                 Assert.True(play.Logged("PLAYER RETURNED TO CITY"));
-                Assert.True(player);
+                Assert.Single(play.Show(null).Split('\n'), l => l.Trim() == "Player");
+
+                player = play.Find("Player");
+                play.Run("click Canvas/GameCenterButton", "wait 0.1");
+                Assert.Equal(play.Find("SpawnPoint").transform.position, player.transform.position);
+                play.Run("click Canvas/ReturnToCityButton", "wait 0.1");
+                Assert.Equal(2, play.Count("PLAYER RETURNED TO CITY"));
+                Assert.False(player);
             }
         }
 
