@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -25,15 +26,21 @@ namespace Player
         private readonly HashSet<GameObject> pointersDown = new HashSet<GameObject>();
         public TextWriter Out = Console.Out;
 
-        /// <summary>Finds an object by its path from a scene root, inactive ones included.</summary>
+        /// <summary>Finds an object by its path from a scene root, inactive ones included; a step NAME[N] is the N-th of that name.</summary>
         public static GameObject Find(string path)
         {
-            string[] parts = path.Trim('/').Split(new[] { '/' }, 2);
-            foreach (GameObject root in Engine.Roots().Where(r => r.name == parts[0]))
+            return Walk(Engine.Roots().Select(r => r.transform), path.Trim('/').Split('/'), 0)?.gameObject;
+        }
+
+        private static Transform Walk(IEnumerable<Transform> level, string[] steps, int i)
+        {
+            Match m = Regex.Match(steps[i], @"^(.*)\[(\d{1,9})\]$");
+            List<Transform> named = level.Where(t => t.name == (m.Success ? m.Groups[1].Value : steps[i])).ToList();
+            if (m.Success) named = named.Skip(int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)).Take(1).ToList();
+            foreach (Transform t in named)
             {
-                if (parts.Length == 1) return root;
-                Transform t = root.transform.Find(parts[1]);
-                if (t != null) return t.gameObject;
+                Transform found = i == steps.Length - 1 ? t : Walk(t.Cast<Transform>(), steps, i + 1);
+                if (found != null) return found;
             }
             return null;
         }
@@ -100,7 +107,8 @@ namespace Player
             Toggle t = go.GetComponent<Toggle>();
             if (b != null) b.Press();
             else if (t != null) t.Press();
-            else Engine.SendToObject(go, "OnMouseDown", null);
+            else if (go.GetComponents<Collider>().Any(c => c.enabled)) Engine.SendToObject(go, "OnMouseDown", null);
+            else throw new ArgumentException("the mouse reaches no collider on " + go.name);
         }
 
         private static Pending Press(string[] w)
@@ -170,14 +178,21 @@ namespace Player
             sb.Append(new string(' ', depth * 2)).Append(go.name);
             if (!go.activeSelf) sb.Append(" (inactive)");
             sb.Append(" pos=").Append(go.transform.position);
+            if (go.transform.eulerAngles != Vector3.zero) sb.Append(" rot=").Append(go.transform.eulerAngles);
             foreach (Component c in go.GetComponents<Component>())
             {
                 switch (c)
                 {
                     case TMP_InputField i: sb.Append(" input=\"").Append(i.text).Append('"'); break;
                     case TMP_Dropdown d: sb.Append(" dropdown=").Append(d.value).Append(d.value >= 0 && d.value < d.options.Count ? " \"" + d.options[d.value].text + "\"" : ""); break;
-                    case TMP_Text t: sb.Append(" text=\"").Append(t.text).Append('"'); break;
-                    case Text t: sb.Append(" text=\"").Append(t.text).Append('"'); break;
+                    case TMP_Text t: sb.Append(" text=\"").Append(t.text).Append("\" color=").Append(t.color); break;
+                    case Text t: sb.Append(" text=\"").Append(t.text).Append("\" color=").Append(t.color); break;
+                    case Image i: sb.Append(" color=").Append(i.color); break;
+                    case Camera cam: sb.Append(" background=").Append(cam.backgroundColor); break;
+                    case Light l: sb.Append(" intensity=").Append(l.intensity.ToString("0.##", CultureInfo.InvariantCulture)); break;
+                    case AudioSource a: sb.Append(" volume=").Append(a.volume.ToString("0.##", CultureInfo.InvariantCulture)).Append(a.isPlaying ? " playing" : " stopped"); break;
+                    case Animation a when a.Cast<AnimationState>().Any(st => st.enabled): sb.Append(" clip=\"").Append(a.Cast<AnimationState>().First(st => st.enabled).name).Append('"'); break;
+                    case MeshFilter f when f.sharedMesh != null: sb.Append(" vertices=").Append(f.sharedMesh.vertices.Length).Append(" triangles=").Append(f.sharedMesh.triangles.Length / 3); break;
                     case Slider s: sb.Append(" slider=").Append(s.value.ToString("0.###", CultureInfo.InvariantCulture)); break;
                     case Toggle t: sb.Append(" toggle=").Append(t.isOn ? "on" : "off"); break;
                     case RawImage r when r.texture != null: sb.Append(" texture=").Append(r.texture.width).Append('x').Append(r.texture.height); break;

@@ -38,7 +38,7 @@ namespace Player
             double last = 0;
             while (!Engine.QuitRequested)
             {
-                if (current == null)
+                if (current == null && !Engine.StartsPending)
                 {
                     if (lines.TryTake(out string line)) current = commands.Begin(line);
                     else if (lines.IsCompleted) Application.Quit();
@@ -62,6 +62,7 @@ namespace Player
         public static void Run(Commands commands, string line)
         {
             Engine.SimulatedClock = true;
+            while (Engine.StartsPending && !Engine.QuitRequested) Engine.Step(FrameTime);
             Pending p = commands.Begin(line);
             do
             {

@@ -54,6 +54,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheFirstCommandsOfAScenePlayAfterItsStart()
+        {
+            using (Play play = new Play("1_CityMenu"))
+            {
+                play.Run("click Canvas/AccountPanel/Tabs/RegisterTab");
+                Assert.True(play.Find("Canvas/RegisterPanel").activeSelf);
+                play.Run("scene 1_CityMenu", "click Canvas/AccountPanel/Tabs/RegisterTab");
+                Assert.True(play.Find("Canvas/RegisterPanel").activeSelf);
+            }
+        }
+
+        [Fact]
         public void AccountTabsSwitchAndTheAuthMenuOpensOnLogin()
         {
             using (Play play = new Play("1_CityMenu"))
@@ -166,12 +178,14 @@ namespace Tests
             {
                 play.Run("send WalletManager OnNFTsChecked 101,205", "wait 0.1");
                 Assert.Equal("1_NFTGallery", Engine.CurrentScene);
-                Assert.Equal(new[] { "Land #101", "Land #205" },
-                    play.Find("Canvas/Content").GetComponentsInChildren<Text>().Select(t => t.text).ToArray());
+                string[] labels = play.Show("Canvas/Content").Split('\n').Where(l => l.Contains("text=")).ToArray();
+                Assert.Equal(2, labels.Length);
+                Assert.Contains("text=\"Land #101\"", labels[0]);
+                Assert.Contains("text=\"Land #205\"", labels[1]);
                 Assert.False(play.Find("Canvas/BuildButton").activeSelf);
 
-                play.Run("click Canvas/Content/NFTButton(Clone)");
-                Assert.Equal("101", PlayerData.SelectedToken);
+                play.Run("click Canvas/Content/NFTButton(Clone)[1]");
+                Assert.Equal("205", PlayerData.SelectedToken);
                 Assert.True(play.Find("Canvas/BuildButton").activeSelf);
                 Assert.True(play.Find("Canvas/TeleportButton").activeSelf);
                 play.Run("click Canvas/TeleportButton", "wait 0.1");

@@ -38,6 +38,8 @@ namespace StandIn
         /// <summary>Requests in flight; a simulated clock waits for them so that network looks instant.</summary>
         public static int PendingIO;
         public static bool SimulatedClock { get; set; }
+        /// <summary>A scene was loaded and its behaviours have not had Start yet.</summary>
+        public static bool StartsPending { get; private set; }
         /// <summary>Run in each physics step, after FixedUpdate.</summary>
         public static event Action PhysicsStep;
         /// <summary>Run once a frame after Update (tweens).</summary>
@@ -51,7 +53,7 @@ namespace StandIn
             foreach (GameObject root in roots.ToList()) DestroyNow(root);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
             destroyQueue.Clear(); delayedDestroys.Clear(); sceneBuilders.Clear();
-            pendingScene = null; deferAwake = 0; fixedAccumulator = 0f;
+            pendingScene = null; deferAwake = 0; fixedAccumulator = 0f; StartsPending = false;
             QuitRequested = false; CurrentScene = ""; Frame = 0; TimeNow = 0f; RealTime = 0f; DeltaTime = 0f;
             PendingIO = 0;
             Time.timeScale = 1f;
@@ -222,6 +224,7 @@ namespace StandIn
             foreach (GameObject root in Roots().Except(before).ToList())
                 if (root.activeInHierarchy) WakeTree(root);
             SceneManager.RaiseSceneLoaded(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+            StartsPending = true;
         }
 
         // ---- the loop ----
@@ -242,6 +245,7 @@ namespace StandIn
                 object r = Send(mb, "Start");
                 if (r is IEnumerator e) StartCoroutine(mb, e);
             }
+            StartsPending = false;
             fixedAccumulator += DeltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime)
             {
