@@ -83,7 +83,7 @@ namespace Player
             Button("CloseButton", slide.transform, "Close", slideMenu.CloseMenu);
 
             GameObject walletConnector = Obj("WalletConnector");
-            WalletConnector connector = Add<WalletConnector>(walletConnector, "testMode", true);
+            WalletConnector connector = Add<WalletConnector>(walletConnector);
 
             Button("AccountButton", mainMenu.transform, "Account", openAuth.OpenAuthMenu);
             Button("LandsButton", mainMenu.transform, "Lands", lands.OpenLands);

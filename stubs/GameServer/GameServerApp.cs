@@ -99,21 +99,6 @@ public static class GameServerApp
             string username = Field(fields, "username").Trim();
             string displayName = Field(fields, "display_name").Trim();
 
-            if (email.Length == 0 || username.Length == 0 || password.Length == 0)
-            {
-                return Fail("Email, username and password are required.");
-            }
-
-            if (!email.Contains('@'))
-            {
-                return Fail("Invalid email address.");
-            }
-
-            if (password.Length < 6)
-            {
-                return Fail("Password must be at least 6 characters.");
-            }
-
             lock (city.Gate)
             {
                 if (city.Users.Any(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase)))
@@ -503,20 +488,11 @@ public static class GameServerApp
                 size = 200;
             }
 
-            size = Math.Clamp(size, 32, 2000);
-
-            try
-            {
-                using QRCodeGenerator generator = new QRCodeGenerator();
-                using QRCodeData code = generator.CreateQrCode(data, QRCodeGenerator.ECCLevel.M);
-                int pixelsPerModule = Math.Max(1, size / code.ModuleMatrix.Count);
-                byte[] png = new PngByteQRCode(code).GetGraphic(pixelsPerModule);
-                return Results.File(png, "image/png");
-            }
-            catch (QRCoder.Exceptions.DataTooLongException)
-            {
-                return Results.Json(new { success = false, message = "Data too long." }, statusCode: 400);
-            }
+            using QRCodeGenerator generator = new QRCodeGenerator();
+            using QRCodeData code = generator.CreateQrCode(data, QRCodeGenerator.ECCLevel.M);
+            int pixelsPerModule = Math.Max(1, size / code.ModuleMatrix.Count);
+            byte[] png = new PngByteQRCode(code).GetGraphic(pixelsPerModule);
+            return Results.File(png, "image/png");
         });
 
         app.MapGet("/updates/windows/version.json", (HttpRequest request) =>

@@ -107,11 +107,6 @@ internal sealed class MultiplayerHub
             }
 
             message.Write(buffer, 0, result.Count);
-            if (message.Length > 65536)
-            {
-                return;
-            }
-
             if (!result.EndOfMessage)
             {
                 continue;

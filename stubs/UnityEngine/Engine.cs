@@ -32,7 +32,6 @@ namespace StandIn
         public static string CurrentScene { get; private set; } = "";
         public static int Frame { get; private set; }
         public static float TimeNow { get; private set; }
-        public static float RealTime { get; private set; }
         public static float DeltaTime { get; private set; }
         public static float RealDelta { get; private set; }
         /// <summary>Requests in flight; a simulated clock waits for them so that network looks instant.</summary>
@@ -52,7 +51,7 @@ namespace StandIn
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
             destroyQueue.Clear(); delayedDestroys.Clear(); sceneBuilders.Clear();
             pendingScene = null; deferAwake = 0; fixedAccumulator = 0f;
-            QuitRequested = false; CurrentScene = ""; Frame = 0; TimeNow = 0f; RealTime = 0f; DeltaTime = 0f;
+            QuitRequested = false; CurrentScene = ""; Frame = 0; TimeNow = 0f; DeltaTime = 0f;
             PendingIO = 0;
             Time.timeScale = 1f;
             SceneManager.ClearListeners();
@@ -232,7 +231,6 @@ namespace StandIn
             Frame++;
             DeltaTime = Mathf.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
             TimeNow += DeltaTime;
-            RealTime += dt;
             RealDelta = dt;
             Pump();
             foreach (MonoBehaviour mb in behaviours.ToList())
@@ -397,10 +395,8 @@ namespace StandIn
             {
                 case null: return false;
                 case float until: return TimeNow < until;
-                case double realUntil: return RealTime < realUntil;
                 case Coroutine other: return !other.done;
                 case AsyncOperation op: return !op.isDone;
-                case CustomYieldInstruction c: return c.keepWaiting;
                 default: return false;
             }
         }
@@ -424,10 +420,9 @@ namespace StandIn
                 if (co.done) return;
                 if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) co.waitingOn = TimeNow + w.seconds;
-                else if (y is WaitForSecondsRealtime wr) co.waitingOn = (double)(RealTime + wr.seconds);
-                else if (y is Coroutine || y is AsyncOperation || y is CustomYieldInstruction) co.waitingOn = y;
+                else if (y is Coroutine || y is AsyncOperation) co.waitingOn = y;
                 return;
             }
             co.done = true;

@@ -38,8 +38,6 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Directory.CreateDirectory(Settings.DataFolder).FullName; } }
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Player_Data"); } }
         public static bool isMobilePlatform { get { return Environment.GetEnvironmentVariable("CITY_MOBILE") == "1"; } }
-        public static bool isPlaying { get { return true; } }
-        public static string version { get { return "19.0.0"; } }
         public static void OpenURL(string url)
         {
             Console.WriteLine("[OpenURL] " + url);
@@ -124,10 +122,8 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Minus = 45, Equals = 61,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Delete = 127, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
         F1 = 282, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
@@ -183,7 +179,6 @@ namespace UnityEngine
         public static int currentLevel { get; private set; } = 2;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static int vSyncCount { get; set; } = 1;
-        public static string[] names { get { return new[] { "Low", "Medium", "High" }; } }
         public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { currentLevel = index; }
         public static int GetQualityLevel() { return currentLevel; }
@@ -210,7 +205,6 @@ namespace UnityEngine
         internal static void EndPass() { shown = labels.ToList(); }
         public static void Label(Rect position, string text) { labels.Add(text); EndPass(); }
         public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); EndPass(); }
-        public static Color color { get; set; } = Color.white;
     }
 
     public static class Gizmos

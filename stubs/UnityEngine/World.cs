@@ -72,16 +72,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { color = source.color; shader = source.shader; mainTexture = source.mainTexture; }
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
         public void SetFloat(string propertyName, float value) { }
-    }
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Renderer : Component
@@ -98,11 +91,6 @@ namespace UnityEngine
         }
     }
     public sealed class MeshRenderer : Renderer { }
-    public sealed class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        public override Bounds bounds { get { return sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Boxes.World(transform, sharedMesh.bounds); } }
-    }
 
     public class Texture : Object
     {
@@ -131,12 +119,6 @@ namespace UnityEngine
         public bool Create() { return true; }
         public void Release() { }
     }
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
-    }
 
     public class Camera : Behaviour
     {
@@ -149,7 +131,6 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public void Render() { }
         public Vector3 WorldToScreenPoint(Vector3 p)
@@ -170,26 +151,15 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public class AudioClip : Object
-    {
-        public float length { get; set; }
-    }
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-    }
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
@@ -226,7 +196,6 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool isPlaying { get { return states.Any(s => s.enabled); } }
         public AnimationState this[string name] { get { return states.FirstOrDefault(s => s.name == name); } }
         public void AddClip(AnimationClip c, string newName)
         {
@@ -235,7 +204,6 @@ namespace UnityEngine
         }
         public int GetClipCount() { return states.Count; }
         public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
-        public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation)
         {
             AnimationState s = this[animation];
@@ -246,7 +214,6 @@ namespace UnityEngine
         }
         public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
         public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
-        public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Sample() { }
         internal void Advance(float dt)
         {
@@ -271,13 +238,6 @@ namespace UnityEngine
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
 
-    public struct Ray
-    {
-        public Vector3 origin;
-        public Vector3 direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-    }
-
     public struct RaycastHit
     {
         public Vector3 point;
@@ -292,13 +252,10 @@ namespace UnityEngine
         private bool on = true;
         public bool enabled { get { return on; } set { on = value; } }
         public bool isTrigger { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         internal virtual Bounds LocalBox { get { return new Bounds(Vector3.zero, Vector3.one); } }
         public Bounds bounds { get { return Boxes.World(transform, LocalBox); } }
-        public Vector3 ClosestPoint(Vector3 p) { return bounds.ClosestPoint(p); }
     }
-    public class PhysicMaterial : Object { }
     public sealed class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
@@ -309,12 +266,6 @@ namespace UnityEngine
             if (f != null && f.sharedMesh != null) { center = f.sharedMesh.bounds.center; size = f.sharedMesh.bounds.size; }
         }
         internal override Bounds LocalBox { get { return new Bounds(center, size); } }
-    }
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBox { get { return new Bounds(center, Vector3.one * radius * 2f); } }
     }
     public sealed class CapsuleCollider : Collider
     {
@@ -337,7 +288,6 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
@@ -357,7 +307,6 @@ namespace UnityEngine
                 default: velocity += force / mass * Time.fixedDeltaTime; break;
             }
         }
-        public void Sleep() { velocity = Vector3.zero; }
         internal override void OnAttached() { PhysicsWorld.Ensure(); }
     }
 
@@ -366,15 +315,8 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, out _, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return Raycast(origin, direction, out _, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return Raycast(origin, direction, out _, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal); }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q) { return Raycast(origin, direction, out _, maxDistance, layerMask, q); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(origin, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray.origin, ray.direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal); }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
@@ -457,7 +399,6 @@ namespace UnityEngine.AI
         public float stoppingDistance { get; set; }
         public bool isStopped { get; set; }
         public bool updateRotation { get; set; } = true;
-        public float radius { get; set; } = 0.5f;
         public bool pathPending { get { return false; } }
         public bool hasPath { get { return destination.HasValue; } }
         public NavMeshPathStatus pathStatus { get { return destination.HasValue ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
@@ -487,7 +428,6 @@ namespace UnityEngine.Video
     using System.Threading;
     using System.Threading.Tasks;
     public enum VideoSource { VideoClip, Url }
-    public class VideoClip : Object { }
     public class VideoPlayer : Behaviour
     {
         private static readonly HttpClient client = new HttpClient();
@@ -498,7 +438,6 @@ namespace UnityEngine.Video
         public event ErrorEventHandler errorReceived;
         public VideoSource source { get; set; }
         public string url { get; set; } = "";
-        public VideoClip clip { get; set; }
         public RenderTexture targetTexture { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isPrepared { get; protected set; }
