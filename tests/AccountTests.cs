@@ -67,9 +67,9 @@ namespace Tests
                 Assert.Equal("Welcome, eve Doe!", Text(play, L + "MessageText"));
                 Assert.True(play.Find(A + "ProfilePanel").activeSelf);
                 Assert.Equal("eve@city.test", Text(play, A + "ProfilePanel/EmailText"));
-                Assert.Equal(64, PlayerPrefs.GetString("CityAuthToken").Length);
-                Assert.Equal("eve", PlayerPrefs.GetString("CityUsername"));
-                Assert.Equal(1, PlayerPrefs.GetInt("CityUserID"));
+                Assert.Equal(64, PlayerPrefs.GetString("CityAuthToken", "").Length);
+                Assert.Equal("eve", PlayerPrefs.GetString("CityUsername", ""));
+                Assert.Equal(1, PlayerPrefs.GetInt("CityUserID", 0));
                 Assert.Equal(asked + 1, play.Count("MY LAND REQUEST"));
                 Assert.Equal("1_CityMenu", Engine.CurrentScene);
                 play.Run("wait 0.6");
@@ -92,8 +92,8 @@ namespace Tests
                 play.StartServer();
                 play.Run("scene 1_CityMenu", "wait 0.2");
                 Assert.True(play.Logged("AUTO LOGIN REQUEST FAILED: 401"));
-                Assert.Equal("", PlayerPrefs.GetString("CityAuthToken"));
-                Assert.Equal("", PlayerPrefs.GetString("CityUsername"));
+                Assert.Equal("", PlayerPrefs.GetString("CityAuthToken", ""));
+                Assert.Equal("", PlayerPrefs.GetString("CityUsername", ""));
                 Assert.True(play.Find(L).activeSelf);
                 Assert.False(play.Find("Canvas/LoggedInMenu").activeSelf);
             }
@@ -114,8 +114,8 @@ namespace Tests
                 Assert.Equal("eve Doe", Text(play, A + "LoggedInAuthPanel/UsernameText"));
 
                 play.Run("click " + A + "LoggedInAuthPanel/LogoutButton");
-                Assert.Equal("", PlayerPrefs.GetString("CityAuthToken"));
-                Assert.Equal(0, PlayerPrefs.GetInt("CityUserID"));
+                Assert.Equal("", PlayerPrefs.GetString("CityAuthToken", ""));
+                Assert.Equal(0, PlayerPrefs.GetInt("CityUserID", 0));
                 Assert.True(play.Find(L).activeInHierarchy);
                 Assert.False(play.Find(A + "LoggedInAuthPanel").activeSelf);
                 Assert.False(play.Find("Canvas/LoggedInMenu").activeSelf);
@@ -162,7 +162,7 @@ namespace Tests
                 Transform avatar = play.Find("Player/AvatarRoot/PlayerAvatar_male_03").transform;
                 AvatarDefinition def = play.Get<CityAuthManager>("CityAuthManager").availableAvatars.Single(a => a.id == "male_03");
                 Assert.True(avatar.localPosition == def.playerPosition && avatar.localScale == def.playerScale);
-                Assert.Equal(def.playerRotation.ToString(), avatar.localEulerAngles.ToString());
+                Assert.Equal(def.playerRotation.ToString(), avatar.localRotation.eulerAngles.ToString());
                 Assert.False(avatar.GetComponent<Collider>().enabled);
                 Assert.False(play.Find("Player/CITY ROBAT 1").activeSelf);
 

@@ -41,7 +41,7 @@ namespace Tests
                 play.Run("axis Mouse X 0", "axis Mouse Y 0", "wait 0.1");
                 Assert.Equal(CursorLockMode.None, Cursor.lockState);
                 Assert.InRange(player.eulerAngles.y, 23f, 26f);
-                Assert.Equal(350f, pivot.localEulerAngles.x, 0);
+                Assert.Equal(350f, pivot.localRotation.eulerAngles.x, 0);
 
                 Rigidbody rb = play.Get<Rigidbody>("Player");
                 play.Run("press Space", "wait 0.1");
@@ -90,9 +90,9 @@ namespace Tests
                 play.Run("drag Canvas/MobileUI/LookJoystick 1750 200", "wait 0.5", "release Canvas/MobileUI/LookJoystick");
                 Assert.InRange(play.Find("Player").transform.eulerAngles.y, 29f, 32f);
                 play.Run("drag Canvas/MobileUI/LookJoystick 1700 100", "wait 1");
-                Assert.Equal(45f, play.Find("Player/CameraPivot").transform.localEulerAngles.x, 1);
+                Assert.Equal(45f, play.Find("Player/CameraPivot").transform.localRotation.eulerAngles.x, 1);
                 play.Run("drag Canvas/MobileUI/LookJoystick 1700 300", "wait 1");
-                Assert.Equal(350f, play.Find("Player/CameraPivot").transform.localEulerAngles.x, 1);
+                Assert.Equal(350f, play.Find("Player/CameraPivot").transform.localRotation.eulerAngles.x, 1);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Tests
             {
                 play.Run("wait 0.1", "drag Canvas/MobileUI/TurnRightButton 0 0", "wait 1.8", "release Canvas/MobileUI/TurnRightButton", "wait 0.5");
                 Assert.InRange(play.Find("Player").transform.eulerAngles.y, 89f, 92f);
-                Assert.InRange(play.Find("Canvas/MiniMap/PlayerMarker").transform.localEulerAngles.z, 358f, 361f);
+                Assert.InRange(play.Find("Canvas/MiniMap/PlayerMarker").transform.localRotation.eulerAngles.z, 358f, 361f);
                 play.Run("axis Vertical 1 1");
                 Near(Pos(play, "Player") + new Vector3(0f, 100f, 0f), Pos(play, "MiniMapCamera"));
                 Assert.Equal(5f, Pos(play, "Player").x, 0);

@@ -40,15 +40,10 @@ namespace Tests
             PlayerPrefs.SetString("CityUsername", name);
             PlayerPrefs.SetString("CityDisplayName", user.GetProperty("display_name").GetString());
             PlayerPrefs.Save();
-            return PlayerPrefs.GetString("CityAuthToken");
+            return PlayerPrefs.GetString("CityAuthToken", "");
         }
 
         private static string Text(Play play, string path) { return play.Get<TMP_Text>(path).text; }
-
-        private static string[] Texts(Play play, string path)
-        {
-            return play.Find(path).GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
-        }
 
         [Fact]
         public void ChatListsTheOtherUsersOpensAConversationAndSendsMessages()
@@ -65,16 +60,16 @@ namespace Tests
                 Call(play, Api + "chat/send", bob, "conversation_id", conversation, "message", "Hi Alice");
 
                 play.Run("click Canvas/ChatButton", "wait 0.2");
-                Assert.Equal(new[] { "BOB", "online" }, Texts(play, "Canvas/ChatPanel/UserListPanel/Content"));
+                Assert.Equal(new[] { "BOB", "online" }, play.Texts("Canvas/ChatPanel/UserListPanel/Content"));
                 play.Run("click Canvas/ChatPanel/UserListPanel/Content/ChatUserItem(Clone)", "wait 0.2");
                 Assert.False(play.Find("Canvas/ChatPanel/UserListPanel").activeSelf);
                 Assert.Equal("BOB", Text(play, "Canvas/ChatPanel/ConversationPanel/UserName"));
-                Assert.Equal(new[] { "Hi Alice" }, Texts(play, "Canvas/ChatPanel/ConversationPanel/Messages"));
+                Assert.Equal(new[] { "Hi Alice" }, play.Texts("Canvas/ChatPanel/ConversationPanel/Messages"));
 
                 play.Run("click Canvas/ChatPanel/ConversationPanel/SendButton", "wait 0.2");
                 Assert.True(play.Logged("CHAT: Empty message."));
                 play.Run("type Canvas/ChatPanel/ConversationPanel/MessageInput Hello Bob", "click Canvas/ChatPanel/ConversationPanel/SendButton", "wait 0.2");
-                Assert.Equal(new[] { "Hi Alice", "Hello Bob" }, Texts(play, "Canvas/ChatPanel/ConversationPanel/Messages"));
+                Assert.Equal(new[] { "Hi Alice", "Hello Bob" }, play.Texts("Canvas/ChatPanel/ConversationPanel/Messages"));
                 Assert.Equal("", play.Get<TMP_InputField>("Canvas/ChatPanel/ConversationPanel/MessageInput").text);
                 Assert.Equal(2, Call(play, Api + "chat/messages?conversation_id=" + conversation, bob).GetProperty("messages").GetArrayLength());
             }

@@ -38,7 +38,7 @@ namespace Tests
                 play.Run("wait 0.05");
                 Assert.True(play.Logged("CITY GENERATED | Total Plots: 20"));
                 Assert.Equal(16, play.Find("CityGenerator/Zone_1").transform.childCount);
-                Plot[] zone2 = play.Find("CityGenerator/Zone_2").GetComponentsInChildren<Plot>();
+                Plot[] zone2 = play.Find("CityGenerator/Zone_2").GetComponentsInChildren<Plot>(false);
                 Assert.Equal(new[] { 17, 18, 19, 20 }, zone2.Select(p => p.plotNumber));
                 Assert.All(zone2, p => Assert.Equal((5, 2), (p.streetNumber, p.zoneNumber)));
                 Assert.Equal(0, play.Find("CityGenerator/Zone_3").transform.childCount);
@@ -125,7 +125,7 @@ namespace Tests
                     Assert.Equal(land.max.y + 0.02f, b.min.y, 3);
                     Assert.NotNull(building.GetComponent<MeshCollider>());
                     Animation anim = building.GetComponent<Animation>();
-                    if (anim != null && building.activeInHierarchy) Assert.True(anim.IsPlaying("Lights") && anim["Lights"].time > 2f);
+                    if (anim != null && building.activeInHierarchy) Assert.True(anim["Lights"].enabled && anim["Lights"].time > 2f);
                 }
                 Assert.Contains(built, p => p.GetComponentInChildren<Animation>() != null);
             }
@@ -224,10 +224,10 @@ namespace Tests
             {
                 play.Run("wait 0.05", "send RuntimeSetupBuilding SetupBuilding", "send MeshColliderBuilding GenerateColliders",
                     "send AutoColliderBuilding Start");
-                Assert.Equal(2, play.Find("RuntimeSetupBuilding").GetComponentsInChildren<MeshCollider>().Length);
+                Assert.Equal(2, play.Find("RuntimeSetupBuilding").GetComponentsInChildren<MeshCollider>(false).Length);
                 Assert.NotNull(play.Get<BuildingClickHandler>("RuntimeSetupBuilding"));
                 Assert.True(play.Logged("Colliders: 2") && play.Logged("RuntimeSetupBuilding | Colliders: 0"));
-                Assert.Equal(2, play.Find("MeshColliderBuilding").GetComponentsInChildren<MeshCollider>().Length);
+                Assert.Equal(2, play.Find("MeshColliderBuilding").GetComponentsInChildren<MeshCollider>(false).Length);
                 Assert.True(play.Logged("Collider Generated : 0 for MeshColliderBuilding"));
                 MeshCollider only = play.Find("AutoColliderBuilding").GetComponents<MeshCollider>().Single();
                 Assert.True(only.convex);
@@ -243,7 +243,7 @@ namespace Tests
                 play.Run("wait 2");
                 Animation[] all = Object.FindObjectsOfType<Animation>(true);
                 Assert.NotEmpty(all);
-                Assert.All(all, a => Assert.Equal((0.5f, WrapMode.Loop, true), (a["Lights"].speed, a["Lights"].wrapMode, a.IsPlaying("Lights"))));
+                Assert.All(all, a => Assert.Equal((0.5f, WrapMode.Loop, true), (a["Lights"].speed, a["Lights"].wrapMode, a["Lights"].enabled)));
                 Assert.Equal(all.Length, play.Count("CITY ANIMATION PLAY: "));
                 play.Run("wait 1");
                 Assert.Equal(all.Length, play.Count("CITY ANIMATION PLAY: "));

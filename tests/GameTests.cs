@@ -21,13 +21,13 @@ namespace Tests
                 player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
                 play.Run("click GamePortal", "wait 0.1");
                 Assert.Equal("Game_AA", Engine.CurrentScene);
-                Assert.Equal(1, PlayerPrefs.GetInt("GameReturn_Valid"));
+                Assert.Equal(1, PlayerPrefs.GetInt("GameReturn_Valid", 0));
 
                 play.Run("click Canvas/BackToCityButton", "wait 0.1");
                 Assert.Equal("SampleScene", Engine.CurrentScene);
                 Assert.Equal(new Vector3(5f, 1f, 7f), play.Find("Player").transform.position);
                 Assert.Equal(90f, play.Find("Player").transform.eulerAngles.y, 1);
-                Assert.Equal(0, PlayerPrefs.GetInt("GameReturn_Valid"));
+                Assert.Equal(0, PlayerPrefs.GetInt("GameReturn_Valid", 0));
 
                 play.Run("click GamePoster", "wait 0.1", "click Canvas/BackToCityButton", "wait 0.1");
                 Assert.True(play.Logged("NO SAVED GAME RETURN POSITION!"));
@@ -53,7 +53,7 @@ namespace Tests
                 play.Run("click Canvas/ReturnToCityButton", "wait 0.1");
                 Assert.Equal("SampleScene", Engine.CurrentScene);
                 Assert.True(play.Logged("PLAYER RETURNED TO CITY"));
-                Assert.Single(play.Show(null).Split('\n'), l => l.Trim() == "Player");
+                Assert.Equal(1, play.Roots("Player"));
 
                 player = play.Find("Player");
                 play.Run("click Canvas/GameCenterButton", "wait 0.1");
@@ -76,9 +76,9 @@ namespace Tests
                 Assert.Equal(dots, play.Get<Image>("Canvas/DotsImage").color);
                 Assert.Equal(dots, play.Get<Text>("Canvas/DotsText").color);
                 Assert.Equal(background, play.Get<Image>("Canvas/CamColorImage").color);
-                play.Get<Camera>("Main Camera").backgroundColor = Color.red;
+                play.Get<Camera>("Main Camera").backgroundColor = new Color(1f, 0f, 0f);
                 play.Run("wait 0.05");
-                Assert.Equal(Color.red, play.Get<Text>("Canvas/CamColorText").color);
+                Assert.Contains("color=RGBA(1.000, 0.000, 0.000, 1.000)", play.Show("Canvas/CamColorText"));
 
                 Transform button = play.Find("Canvas/IntroButtons/PlayButton").transform;
                 play.Run("wait 2.5");
@@ -109,8 +109,8 @@ namespace Tests
                 Assert.False(play.Logged("moregames"));
 
                 new Level(1300);
-                Assert.Equal(1200, PlayerPrefs.GetInt("LEVEL"));
-                Assert.Equal(1200, PlayerPrefs.GetInt("LEVEL_PLAYED"));
+                Assert.Equal(1200, PlayerPrefs.GetInt("LEVEL", 0));
+                Assert.Equal(1200, PlayerPrefs.GetInt("LEVEL_PLAYED", 0));
                 Assert.True(play.Logged("[OpenURL] http://moregames.example/moregames.php"));
             }
         }

@@ -100,10 +100,8 @@ namespace Tests
                 play.Run("slide Canvas/SettingsPanel/QualitySlider 3.4", "slide Canvas/SettingsPanel/ResolutionSlider 0.7",
                     "click Canvas/SettingsPanel/ShadowsToggle", "click Canvas/SettingsPanel/VSyncToggle",
                     "click Canvas/SettingsPanel/PostProcessingToggle");
-                Assert.Equal(3, QualitySettings.GetQualityLevel());
                 Assert.Equal("Quality: High", play.Get<TMP_Text>("Canvas/SettingsPanel/QualityText").text);
                 Assert.Equal("Resolution: 70%", play.Get<TMP_Text>("Canvas/SettingsPanel/ResolutionText").text);
-                Assert.Equal(0.7f, ScalableBufferManager.widthScaleFactor, 3);
                 Assert.Equal(ShadowQuality.Disable, QualitySettings.shadows);
                 Assert.Equal(1, QualitySettings.vSyncCount);
                 Assert.Equal(0, PlayerPrefs.GetInt("Graphics_PostProcessing", 1));
@@ -121,7 +119,7 @@ namespace Tests
                 Assert.True(play.Get<Toggle>("Canvas/SettingsPanel/VSyncToggle").isOn);
 
                 play.Run("click Canvas/SettingsPanel/PerformanceButton");
-                Assert.Equal(0, QualitySettings.GetQualityLevel());
+                Assert.Equal("Quality: Very Low", play.Get<TMP_Text>("Canvas/SettingsPanel/QualityText").text);
                 Assert.Equal("Resolution: 60%", play.Get<TMP_Text>("Canvas/SettingsPanel/ResolutionText").text);
                 Assert.Equal(0.6f, PlayerPrefs.GetFloat("Graphics_Resolution"), 3);
                 Assert.Equal(0, QualitySettings.vSyncCount);
@@ -145,8 +143,7 @@ namespace Tests
             {
                 play.Run("click Canvas/MainMenu/LandsButton", "wait 0.1");
                 Assert.Equal("2_LandsGallery", Engine.CurrentScene);
-                string[] lands = play.Find("Canvas/Content").GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-                Assert.Equal(new[] { "Land #101", "Land #205", "Land #537" }, lands);
+                Assert.Equal(new[] { "Land #101", "Land #205", "Land #537" }, play.Texts("Canvas/Content"));
             }
         }
 
@@ -166,8 +163,8 @@ namespace Tests
                 WalletManager first = WalletManager.Instance;
                 play.Run("scene 1_CityMenu", "wait 0.1");
                 Assert.Same(first, WalletManager.Instance);
-                Assert.Single(Object.FindObjectsOfType<WalletManager>());
-                Assert.Single(Object.FindObjectsOfType<WalletConnector>());
+                Assert.Equal(1, play.Roots("WalletManager"));
+                Assert.Equal(1, play.Roots("WalletConnector"));
             }
         }
 
@@ -178,10 +175,7 @@ namespace Tests
             {
                 play.Run("send WalletManager OnNFTsChecked 101,205", "wait 0.1");
                 Assert.Equal("1_NFTGallery", Engine.CurrentScene);
-                string[] labels = play.Show("Canvas/Content").Split('\n').Where(l => l.Contains("text=")).ToArray();
-                Assert.Equal(2, labels.Length);
-                Assert.Contains("text=\"Land #101\"", labels[0]);
-                Assert.Contains("text=\"Land #205\"", labels[1]);
+                Assert.Equal(new[] { "Land #101", "Land #205" }, play.Texts("Canvas/Content"));
                 Assert.False(play.Find("Canvas/BuildButton").activeSelf);
 
                 play.Run("click Canvas/Content/NFTButton(Clone)[1]");

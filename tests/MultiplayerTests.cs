@@ -64,7 +64,7 @@ namespace Tests
 
         private static int Remotes()
         {
-            return Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("RemotePlayer_"));
+            return Object.FindObjectsOfType<Transform>(false).Count(t => t.name.StartsWith("RemotePlayer_"));
         }
 
         /// <summary>Runs frames until the game shows what the other players did.</summary>
@@ -152,7 +152,7 @@ namespace Tests
                 Assert.EndsWith("Select user first", play.Get<TMP_Text>("Canvas/ChatTest/ChatScroll/Content/MessageText").text);
 
                 play.Run("click Canvas/ChatTest/LoadPlayersButton", "wait 0.05");
-                Assert.Single(play.Find("Canvas/ChatTest/OnlineList").GetComponentsInChildren<OnlinePlayerButton>());
+                Assert.Single(play.Find("Canvas/ChatTest/OnlineList").GetComponentsInChildren<OnlinePlayerButton>(false));
                 Assert.Equal("ONLINE PLAYERS\n\n[ONLINE]1\n", play.Get<TMP_Text>("Canvas/ChatTest/OnlinePlayersText").text);
                 play.Run("click Canvas/ChatTest/OnlineList/OnlinePlayerButton(Clone)");
                 Assert.Equal("Chat with: 1", play.Get<TMP_Text>("Canvas/ChatTest/ChatWithText").text);

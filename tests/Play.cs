@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Player;
@@ -55,6 +56,10 @@ namespace Tests
         }
 
         public string Show(string path) { return Commands.Show(path); }
+        /// <summary>The texts that `show` prints under a path, in its order.</summary>
+        public string[] Texts(string path) { return Regex.Matches(Show(path), "text=\"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray(); }
+        /// <summary>How many root objects of that name are in the scene.</summary>
+        public int Roots(string name) { return Show(null).Split('\n').Count(l => l.TrimEnd() == name); }
         public GameObject Find(string path) { return Commands.Find(path); }
         public T Get<T>(string path) { return Find(path).GetComponent<T>(); }
         public bool Logged(string text) { return Log.Any(l => l.Contains(text)); }

@@ -86,12 +86,10 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Set(key, "s" + value); }
         public static void SetInt(string key, int value) { Set(key, "i" + value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, "f" + value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue)
         {
             return Values.TryGetValue(key, out string v) && v[0] == 's' ? v.Substring(1) : defaultValue;
         }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue)
         {
             return Values.TryGetValue(key, out string v) && v[0] == 'i' ? int.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
@@ -176,18 +174,14 @@ namespace UnityEngine
     public enum ShadowQuality { Disable, HardOnly, All }
     public static class QualitySettings
     {
-        public static int currentLevel { get; private set; } = 2;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static int vSyncCount { get; set; } = 1;
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { currentLevel = index; }
-        public static int GetQualityLevel() { return currentLevel; }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public static class ScalableBufferManager
     {
-        public static float widthScaleFactor { get; private set; } = 1f;
-        public static void ResizeBuffers(float widthScale, float heightScale) { widthScaleFactor = widthScale; }
+        public static void ResizeBuffers(float widthScale, float heightScale) { }
     }
 
     public class GUIStyle

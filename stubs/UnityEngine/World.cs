@@ -70,12 +70,7 @@ namespace UnityEngine
         }
     }
 
-    public class Material : Object
-    {
-        public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
-        public void SetFloat(string propertyName, float value) { }
-    }
+    public class Material : Object { }
 
     public class Renderer : Component
     {
@@ -212,7 +207,6 @@ namespace UnityEngine
             s.enabled = true;
             return true;
         }
-        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
         public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0f; } }
         public void Sample() { }
         internal void Advance(float dt)
