@@ -168,9 +168,7 @@ namespace Player
         private static void DayNight(Transform canvas, Transform player)
         {
             Light sun = Obj("Sun").AddComponent<Light>();
-            sun.type = LightType.Directional;
             Light moon = Obj("Moon").AddComponent<Light>();
-            moon.type = LightType.Directional;
             DayNightCycle cycle = Add<DayNightCycle>(Obj("DayNightCycle"), "daySpeed", 30f, "sun", sun, "moon", moon);
             Transform bar = UI("TopBar", canvas).transform;
             Add<CityTopBar>(bar.gameObject, "dayNight", cycle, "player", player, "zoneLoader", Object.FindObjectOfType<CityZoneLoader>(true),
