@@ -191,7 +191,7 @@ namespace Player
                     case Camera cam: sb.Append(" background=").Append(cam.backgroundColor); break;
                     case Light l: sb.Append(" intensity=").Append(l.intensity.ToString("0.##", CultureInfo.InvariantCulture)); break;
                     case AudioSource a: sb.Append(" volume=").Append(a.volume.ToString("0.##", CultureInfo.InvariantCulture)).Append(a.isPlaying ? " playing" : " stopped"); break;
-                    case Animation a when a.Cast<AnimationState>().Any(st => st.enabled): sb.Append(" clip=\"").Append(a.Cast<AnimationState>().First(st => st.enabled).name).Append('"'); break;
+                    case Animation a: foreach (AnimationState st in a) if (st.enabled) sb.Append(" clip=\"").Append(st.name).Append('"'); break;
                     case MeshFilter f when f.sharedMesh != null: sb.Append(" vertices=").Append(f.sharedMesh.vertices.Length).Append(" triangles=").Append(f.sharedMesh.triangles.Length / 3); break;
                     case Slider s: sb.Append(" slider=").Append(s.value.ToString("0.###", CultureInfo.InvariantCulture)); break;
                     case Toggle t: sb.Append(" toggle=").Append(t.isOn ? "on" : "off"); break;

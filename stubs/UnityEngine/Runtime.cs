@@ -192,13 +192,11 @@ namespace UnityEngine
     public static class GUI
     {
         private static readonly List<string> labels = new List<string>();
-        private static List<string> shown = new List<string>();
         /// <summary>The labels drawn in the last OnGUI pass.</summary>
-        public static IReadOnlyList<string> Labels { get { return shown; } }
-        internal static void BeginPass() { shown = labels.ToList(); labels.Clear(); }
-        internal static void EndPass() { shown = labels.ToList(); }
-        public static void Label(Rect position, string text) { labels.Add(text); EndPass(); }
-        public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); EndPass(); }
+        public static IReadOnlyList<string> Labels { get { return labels; } }
+        internal static void BeginPass() { labels.Clear(); }
+        public static void Label(Rect position, string text) { labels.Add(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { labels.Add(text); }
     }
 
     public static class Gizmos
