@@ -434,8 +434,8 @@ public class BuildingSpawner : MonoBehaviour
 
         // Lifts the building by the gap between plot top and building bottom, plus 0.02 to avoid
         // surface flicker.
-        finalPosition.y +=
-            heightDifference + 0.02f;
+        finalPosition.y =
+            building.transform.position.y + heightDifference + 0.02f;
 
         building.transform.position =
             finalPosition;

@@ -111,6 +111,13 @@ namespace Tests
         {
             using (Play play = new Play("SampleScene", withServer: true))
             {
+                // A block model whose meshes have their pivot at the base, not at the centre of their box.
+                foreach (MeshFilter f in play.Get<CityBlockGenerator>("CityBlockGenerator").plot02Prefab.GetComponentsInChildren<MeshFilter>(true))
+                {
+                    Mesh m = f.mesh;
+                    m.vertices = m.vertices.Select(v => v + Vector3.up * 0.5f).ToArray();
+                    m.RecalculateBounds();
+                }
                 play.Run("wait 5");
                 Transform[] plots = play.Find("CityBlockGenerator").GetComponentsInChildren<Transform>(true).Where(t => t.name.StartsWith("z")).ToArray();
                 Transform[] built = plots.Where(p => p.Find("Building_" + p.name) != null).ToArray();
