@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Gives every child mesh a MeshCollider and ensures BuildingInfo and BuildingClickHandler exist on
-/// this object.
+/// Gives every child mesh a MeshCollider and a BuildingClickHandler and ensures BuildingInfo and
+/// BuildingClickHandler exist on this object.
 /// </summary>
 public class BuildingRuntimeSetup : MonoBehaviour
 {
@@ -35,6 +35,12 @@ public class BuildingRuntimeSetup : MonoBehaviour
 
                 col.sharedMesh = mf.sharedMesh;
                 count++;
+            }
+
+            // The mouse reaches the object of the collider, so each mesh gets its own handler.
+            if (obj.GetComponent<BuildingClickHandler>() == null)
+            {
+                obj.AddComponent<BuildingClickHandler>();
             }
         }
 

@@ -234,6 +234,8 @@ namespace Tests
                 Assert.Equal(2, play.Find("RuntimeSetupBuilding").GetComponentsInChildren<MeshCollider>(false).Length);
                 Assert.NotNull(play.Get<BuildingClickHandler>("RuntimeSetupBuilding"));
                 Assert.True(play.Logged("Colliders: 2") && play.Logged("RuntimeSetupBuilding | Colliders: 0"));
+                play.Run("click RuntimeSetupBuilding/Floor2");
+                Assert.True(play.Find("Canvas/BuildingInfoPanel").activeSelf);
                 Assert.Equal(2, play.Find("MeshColliderBuilding").GetComponentsInChildren<MeshCollider>(false).Length);
                 Assert.True(play.Logged("Collider Generated : 0 for MeshColliderBuilding"));
                 MeshCollider only = play.Find("AutoColliderBuilding").GetComponents<MeshCollider>().Single();
