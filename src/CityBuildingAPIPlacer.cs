@@ -300,6 +300,8 @@ public class CityBuildingAPIPlacer : MonoBehaviour
 
                 if (attempt < maxRetries)
                 {
+                    request.Dispose();
+
                     // No delay after the last attempt, so the failure is reported immediately.
                     yield return new WaitForSeconds(
                         retryDelay
@@ -322,12 +324,19 @@ public class CityBuildingAPIPlacer : MonoBehaviour
                     )
                 );
 
+                if (request != null)
+                {
+                    request.Dispose();
+                }
+
                 yield return new WaitForSeconds(blockDelay);
                 continue;
             }
 
             string json =
                 request.downloadHandler.text;
+
+            request.Dispose();
 
             Debug.Log(
                 "✅ API RESPONSE " +
@@ -575,11 +584,14 @@ public class CityBuildingAPIPlacer : MonoBehaviour
                 request.error
             );
 
+            request.Dispose();
             yield break;
         }
 
         byte[] modelData =
             request.downloadHandler.data;
+
+        request.Dispose();
 
         Debug.Log(
             "✅ GLB DOWNLOAD OK: " +

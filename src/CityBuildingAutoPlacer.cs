@@ -105,11 +105,14 @@ public class CityBuildingAutoPlacer : MonoBehaviour
                 request.error
             );
 
+            request.Dispose();
             yield break;
         }
 
         string json =
             request.downloadHandler.text;
+
+        request.Dispose();
 
         Debug.Log(
             "🔎 RAW API JSON:\n" +
@@ -252,11 +255,14 @@ public class CityBuildingAutoPlacer : MonoBehaviour
                 request.error
             );
 
+            request.Dispose();
             yield break;
         }
 
         byte[] modelData =
             request.downloadHandler.data;
+
+        request.Dispose();
 
         Debug.Log(
             "✅ GLB DOWNLOADED: " +

@@ -45,10 +45,12 @@ public class CityBuildingModelLoader : MonoBehaviour
         if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("❌ GLB DOWNLOAD ERROR: " + request.error);
+            request.Dispose();
             yield break;
         }
 
         byte[] data = request.downloadHandler.data;
+        request.Dispose();
 
         Debug.Log("✅ GLB Download OK");
         Debug.Log("📦 GLB Size: " + data.Length + " bytes");

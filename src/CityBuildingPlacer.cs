@@ -279,6 +279,8 @@ public class CityBuildingPlacer : MonoBehaviour
                     request.error
                 );
             }
+
+            request.Dispose();
         }
 
         Debug.Log(

@@ -10,7 +10,6 @@ public class GLBImporterTest : MonoBehaviour
     {
         Debug.Log("TEST 1 - START");
 
-        // The request is never disposed here.
         var request = UnityWebRequest.Get(modelURL);
 
         Debug.Log("TEST 2 - REQUEST CREATED");
@@ -36,5 +35,7 @@ public class GLBImporterTest : MonoBehaviour
         {
             Debug.LogError("DOWNLOAD ERROR: " + request.error);
         }
+
+        request.Dispose();
     }
 }

@@ -38,6 +38,7 @@ public class GLBTestUI : MonoBehaviour
                 request.error
             );
 
+            request.Dispose();
             yield break;
         }
         
@@ -46,6 +47,7 @@ public class GLBTestUI : MonoBehaviour
         // One-second pauses between steps keep each status readable.
         yield return new WaitForSeconds(1f);
         byte[] data = request.downloadHandler.data;
+        request.Dispose();
 
         SetStatus(
             "✅ GLB Download OK\n\n" +
