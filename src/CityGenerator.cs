@@ -50,7 +50,7 @@ public class CityGenerator : MonoBehaviour
         float stepZ = plotDepth + plotGapZ;
 
         // Seven zones of four rows each cover exactly 28 rows; rows past 28 fail the bounds check
-        // and stay unparented at scene root.
+        // and go under the generator itself, so ClearOldCity removes them too.
         GameObject[] mainZones = new GameObject[7];
 
         for (int z = 0; z < 7; z++)
@@ -103,6 +103,10 @@ public class CityGenerator : MonoBehaviour
                         {
                             plot.transform.SetParent(mainZones[mainZoneIndex].transform);
                         }
+                        else
+                        {
+                            plot.transform.SetParent(transform);
+                        }
 
                         // Plot numbers are 1-based and unique across the whole city, counting
                         // columns, then plot rows, then blocks, then streets.
@@ -110,9 +114,8 @@ public class CityGenerator : MonoBehaviour
                     }
                 }
 
-                // Blocks in a street sit edge to edge with no street width between them; only rows
-                // are separated by streets.
-                xPos += colsPerBlock * stepX;
+                // Blocks in a street are separated by one street width, as rows are.
+                xPos += colsPerBlock * stepX + streetWidth;
             }
         }
 
