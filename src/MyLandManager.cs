@@ -29,8 +29,7 @@ public class MyLandManager : MonoBehaviour
             return;
         }
 
-        // Waits 2 seconds before checking, presumably so login or land data can arrive; the checks
-        // below cover the case where it hasn't.
+        // Checks every 2 seconds until the user is logged in and the land data has arrived.
         Invoke("CheckMyLand", 2f);
     }
 
@@ -45,12 +44,14 @@ public class MyLandManager : MonoBehaviour
         if (!authManager.IsLoggedIn())
         {
             Debug.LogWarning("MY LAND: USER IS NOT LOGGED IN");
+            Invoke("CheckMyLand", 2f);
             return;
         }
 
         if (!authManager.HasLand())
         {
             Debug.Log("MY LAND: USER DOES NOT HAVE LAND");
+            Invoke("CheckMyLand", 2f);
             return;
         }
 

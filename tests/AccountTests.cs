@@ -193,6 +193,11 @@ namespace Tests
                 Assert.DoesNotContain(Engine.Roots(), r => r.name.StartsWith("MyLand_"));
                 Assert.True(play.Logged("\"username\":\"alice\""));
                 Assert.True(play.Logged("{\"success\":true,\"conversation_id\":\"1\"}"));
+
+                // Alice logs in from the city's own login panel, after its first land check.
+                play.Run("click Canvas/LoggedInMenu/LogoutButton", "scene 2_CityExplore", "wait 2.5", "type " + L + "EmailInput alice@city.test",
+                    "type " + L + "PasswordInput secret1", "click " + L + "LoginButton", "wait 2.5");
+                Assert.NotNull(play.Find("MyLand_LAND-0001"));
             }
         }
     }
