@@ -511,9 +511,7 @@ public class CityAuthManager : MonoBehaviour
                 }
 
                 PlayerPrefs.Save();
-                // response.user is not checked for null here, although it is checked just above
-                // and below.
-                if (!string.IsNullOrEmpty(response.user.avatar_id))
+                if (response.user != null && !string.IsNullOrEmpty(response.user.avatar_id))
                 {
                     PlayerPrefs.SetString("SelectedAvatarID", response.user.avatar_id);
 
@@ -835,8 +833,7 @@ public class CityAuthManager : MonoBehaviour
                     }
 
                     Debug.Log("=================================");
-                    // yield break leaves the coroutine before the Dispose at the end, so the
-                    // request on this path is not disposed here.
+                    request.Dispose();
                     yield break;
                 }
 
@@ -1416,6 +1413,8 @@ if (player != null)
             Debug.LogError("CHAT USERS ERROR: " + request.responseCode + " - " + request.error);
             Debug.LogError("CHAT USERS RESPONSE: " + request.downloadHandler.text);
         }
+
+        request.Dispose();
     }
 
     public void TestCreateConversation()
@@ -1460,6 +1459,8 @@ if (player != null)
             Debug.LogError("CONVERSATION ERROR: " + request.responseCode + " - " + request.error);
             Debug.LogError("CONVERSATION RESPONSE: " + request.downloadHandler.text);
         }
+
+        request.Dispose();
     }
     [Serializable]
     private class ProfileUpdateRequest
