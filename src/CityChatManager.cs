@@ -107,6 +107,7 @@ public class CityChatManager : MonoBehaviour
         if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("CHAT USERS ERROR: " + request.error);
+            request.Dispose();
             yield break;
         }
 
@@ -119,8 +120,11 @@ public class CityChatManager : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError("CHAT USERS JSON ERROR: " + e.Message);
+            request.Dispose();
             yield break;
         }
+
+        request.Dispose();
 
         if (response == null || response.users == null)
         {
@@ -272,8 +276,11 @@ public class CityChatManager : MonoBehaviour
         if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("CHAT SEND ERROR: " + request.error);
+            request.Dispose();
             yield break;
         }
+
+        request.Dispose();
 
         Debug.Log("CHAT: Message sent successfully.");
 
@@ -310,6 +317,7 @@ public class CityChatManager : MonoBehaviour
         if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("CHAT MESSAGES ERROR: " + request.error);
+            request.Dispose();
             yield break;
         }
 
@@ -322,8 +330,11 @@ public class CityChatManager : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError("CHAT MESSAGES JSON ERROR: " + e.Message);
+            request.Dispose();
             yield break;
         }
+
+        request.Dispose();
 
         if (response == null || response.messages == null)
         {
@@ -376,10 +387,12 @@ public class CityChatManager : MonoBehaviour
         if (request.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("CHAT CONVERSATION ERROR: " + request.error);
+            request.Dispose();
             yield break;
         }
 
         string json = request.downloadHandler.text;
+        request.Dispose();
 
         ChatConversationResponse response = null;
 
