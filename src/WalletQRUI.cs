@@ -22,6 +22,8 @@ public class WalletQRUI : MonoBehaviour
     [Header("Close Button")]
     public Button closeButton;
 
+    private Texture2D qrTexture;
+
     void Awake()
     {
         // The close handler is added once in Awake, so the button never gets a duplicate listener.
@@ -124,7 +126,7 @@ public class WalletQRUI : MonoBehaviour
                 yield break;
             }
 
-            // A new texture is created for each call, and earlier ones are not destroyed here.
+            // A new texture is created for each call; the previous one is destroyed below.
             Texture2D tex =
                 DownloadHandlerTexture.GetContent(request);
 
@@ -134,6 +136,13 @@ public class WalletQRUI : MonoBehaviour
                 SetStatus("QR generation failed.");
                 yield break;
             }
+
+            if (qrTexture != null)
+            {
+                Destroy(qrTexture);
+            }
+
+            qrTexture = tex;
 
             if (qrImage != null)
             {
