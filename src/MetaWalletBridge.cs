@@ -20,6 +20,7 @@ public class MetaWalletBridge : MonoBehaviour
 
     private Coroutine sessionPolling;
     private string currentSession = "";
+    private bool sessionCancelled;
 
     private void Start()
     {
@@ -69,6 +70,7 @@ public class MetaWalletBridge : MonoBehaviour
             sessionPolling = null;
         }
 
+        sessionCancelled = false;
         StartCoroutine(CreateWalletSession());
     }
 
@@ -82,6 +84,11 @@ public class MetaWalletBridge : MonoBehaviour
             request.SetRequestHeader("Accept", "application/json");
 
             yield return request.SendWebRequest();
+
+            if (sessionCancelled)
+            {
+                yield break;
+            }
 
             if (request.result != UnityWebRequest.Result.Success)
             {
@@ -214,6 +221,7 @@ public class MetaWalletBridge : MonoBehaviour
     {
         Debug.Log("❌ WALLET SESSION CANCELLED");
 
+        sessionCancelled = true;
         currentSession = "";
 
         if (sessionPolling != null)
