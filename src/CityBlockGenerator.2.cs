@@ -671,11 +671,11 @@ CheckBoarding();
             true
         );
 
-        // Face player forward
+        // Face player forward, along the vehicle's driving direction (its -right axis)
         player.rotation=
             Quaternion.LookRotation(
-                Vector3.left,
-                Vector3.up
+                -vehicleRoot.right,
+                vehicleRoot.up
             );
 
         // Detach camera so it does not inherit rotation

@@ -205,6 +205,9 @@ namespace Tests
                 Assert.Equal(play.Find("Player/CameraPivot").transform, camera.parent);
                 Assert.Equal(new Vector3(0f, 0.5f, -4f), camera.localPosition);
                 Assert.True(controller.enabled);
+
+                play.Run("press E", "axis Mouse X 1", "press Mouse1 1", "axis Mouse X 0", "press Q", "press E", "wait 0.1");
+                Near(-play.Find("Vehicle").transform.right, player.forward);
             }
         }
 
