@@ -94,17 +94,17 @@ public class OceanGenerator : MonoBehaviour
                     ring * (segments + 1) + seg;
 
                 // The vertex at the same angle on the next ring outward; each quad uses two
-                // triangles in this winding.
+                // triangles, wound clockwise as seen from above so they face up.
                 int next =
                     current + segments + 1;
 
                 triangles[tri++] = current;
-                triangles[tri++] = next;
                 triangles[tri++] = current + 1;
+                triangles[tri++] = next;
 
                 triangles[tri++] = current + 1;
-                triangles[tri++] = next;
                 triangles[tri++] = next + 1;
+                triangles[tri++] = next;
             }
         }
 

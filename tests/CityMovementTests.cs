@@ -337,6 +337,9 @@ namespace Tests
                 Assert.Equal(32 * 2 * 6, mesh.triangles.Length);
                 Assert.Equal(500f, new Vector2(mesh.vertices[0].x, mesh.vertices[0].z).magnitude, 2);
                 Assert.Equal(1500f, new Vector2(mesh.vertices[98].x, mesh.vertices[98].z).magnitude, 2);
+                int[] t = mesh.triangles;
+                Vector3[] v = mesh.vertices;
+                Assert.All(Enumerable.Range(0, t.Length / 3), i => Assert.True(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).y > 0f, "triangle " + i + " faces down"));
                 float before = mesh.vertices[5].y;
                 play.Run("wait 0.5");
                 Assert.NotEqual(before, mesh.vertices[5].y);
