@@ -29,6 +29,7 @@ public class TrainDoorTrigger : MonoBehaviour
     PlayerController playerController;
     StepClimber stepClimber;
     Rigidbody playerRB;
+    RigidbodyConstraints originalConstraints;
 
     void Update()
     {
@@ -80,6 +81,7 @@ public class TrainDoorTrigger : MonoBehaviour
             // parent.
             playerRB.useGravity = false;
             playerRB.isKinematic = true;
+            originalConstraints = playerRB.constraints;
             playerRB.constraints =
                 RigidbodyConstraints.FreezeAll;
         }
@@ -143,7 +145,7 @@ public class TrainDoorTrigger : MonoBehaviour
         if (playerRB != null)
         {
             playerRB.constraints =
-                RigidbodyConstraints.None;
+                originalConstraints;
 
             playerRB.isKinematic = false;
             playerRB.useGravity = true;

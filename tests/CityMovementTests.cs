@@ -237,6 +237,7 @@ namespace Tests
                 Assert.Null(player.parent);
                 Near(Pos(play, "Train/ExitPoint"), player.position, 0.3f);
                 Assert.False(player.GetComponent<Rigidbody>().isKinematic);
+                Assert.True(player.GetComponent<Rigidbody>().freezeRotation);
             }
         }
 
