@@ -126,7 +126,7 @@ namespace Player
             GameObject door = Obj("Door", t, new Vector3(0f, 0f, 1.5f));
             door.AddComponent<BoxCollider>().isTrigger = true;
             door.GetComponent<BoxCollider>().size = new Vector3(3f, 2f, 3f);
-            Add<TrainDoorTrigger>(door, "train", t, "seats", new[] { Obj("Seat1", t, new Vector3(-1f, 0.5f, 0f)), Obj("Seat2", t, new Vector3(1f, 0.5f, 0f)) },
+            Add<TrainDoorTrigger>(door, "train", t, "seats", new[] { Obj("Seat1", t, new Vector3(-1f, 0.5f, -2f)), Obj("Seat2", t, new Vector3(1f, 0.5f, -2f)) },
                 "exitPoints", new[] { Obj("ExitPoint", t, new Vector3(0f, 0f, 4f)) });
             Add<TrainTeleport>(Obj("TrainTeleport"), "player", player.transform, "trainPoints", stops, "forwardDistance", 10f);
         }

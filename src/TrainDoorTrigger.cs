@@ -33,8 +33,8 @@ public class TrainDoorTrigger : MonoBehaviour
 
     void Update()
     {
-        // player is set only while the player is in the trigger or seated, so keys do nothing
-        // anywhere else.
+        // player is set from entering the trigger until leaving it unseated; E enters only while
+        // playerNear and exits only while seated, so keys do nothing anywhere else.
         if (player == null)
             return;
 
@@ -171,11 +171,13 @@ public class TrainDoorTrigger : MonoBehaviour
     {
         if (other.CompareTag("Player"))
         {
-            // Leaving the trigger while seated is ignored, so the train moving away does not drop
-            // the reference to the seated player.
+            playerNear = false;
+
+            // Leaving the trigger while seated keeps the reference to the seated player, so the
+            // train moving away does not drop it; E then only exits, and enters again only after
+            // the player comes back into the trigger.
             if (!insideTrain)
             {
-                playerNear = false;
                 player = null;
             }
         }

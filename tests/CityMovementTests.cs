@@ -238,6 +238,8 @@ namespace Tests
                 Near(Pos(play, "Train/ExitPoint"), player.position, 0.3f);
                 Assert.False(player.GetComponent<Rigidbody>().isKinematic);
                 Assert.True(player.GetComponent<Rigidbody>().freezeRotation);
+                play.Run("click Canvas/TeleportPanel/ParkButton", "press E", "wait 0.1");
+                Assert.Null(player.parent);
             }
         }
 
