@@ -179,8 +179,8 @@ public class PlayerController : MonoBehaviour
         }
         else if (useJoystick && lookJoystick != null)
         {
-            mouseX = lookJoystick.Horizontal * mouseSensitivity;
-            mouseY = lookJoystick.Vertical * mouseSensitivity;
+            mouseX = lookJoystick.Horizontal * mouseSensitivity * 100f * Time.deltaTime;
+            mouseY = lookJoystick.Vertical * mouseSensitivity * 100f * Time.deltaTime;
         }
         else
         {

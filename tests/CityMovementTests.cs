@@ -53,6 +53,10 @@ namespace Tests
                 Assert.Equal(1f, Pos(play, "Player").y, 3);
                 play.Run("click Canvas/MobileUI/JumpButton", "wait 0.1");
                 Assert.True(Pos(play, "Player").y > 1.3f);
+
+                player.GetComponent<PlayerController>().useJoystick = true;
+                play.Run("drag Canvas/MobileUI/LookJoystick 1800 200", "wait 0.5", "release Canvas/MobileUI/LookJoystick", "wait 0.2");
+                Assert.InRange(player.eulerAngles.y, 49f, 52f);
             }
         }
 
