@@ -51,6 +51,10 @@ public class PlayerController : MonoBehaviour
         rb = GetComponent<Rigidbody>();
         rb.freezeRotation = true;
 
+        // Look starts from the placed heading, so the first look input doesn't swing the body.
+        yaw = transform.eulerAngles.y;
+        targetYaw = yaw;
+
         UnlockMouse();
     }
 

@@ -57,6 +57,12 @@ namespace Tests
                 player.GetComponent<PlayerController>().useJoystick = true;
                 play.Run("drag Canvas/MobileUI/LookJoystick 1800 200", "wait 0.5", "release Canvas/MobileUI/LookJoystick", "wait 0.2");
                 Assert.InRange(player.eulerAngles.y, 49f, 52f);
+
+                play.Run("scene SampleScene");
+                player = play.Find("Player").transform;
+                player.rotation = Quaternion.Euler(0f, 90f, 0f);
+                play.Run("axis Mouse X 1", "press Mouse1 0.5", "axis Mouse X 0");
+                Assert.InRange(player.eulerAngles.y, 113f, 116f);
             }
         }
 
