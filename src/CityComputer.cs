@@ -30,10 +30,8 @@ public class CityComputer : MonoBehaviour
                     Debug.Log("🖥️ COMPUTER USED");
                 }
             }
-
-            // Runs on every in-range frame, including the frame of arrival, so a single E press on
-            // arrival logs the use twice.
-            if (Input.GetKeyDown(KeyCode.E))
+            // The frame of arrival logs its use above, so a single E press logs one use.
+            else if (Input.GetKeyDown(KeyCode.E))
             {
                 Debug.Log("🖥️ COMPUTER USED");
             }
