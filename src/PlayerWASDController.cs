@@ -191,7 +191,9 @@ public class PlayerWASDController : MonoBehaviour
                 }
             }
 
-            if (walkState != null)
+            // Only the wanted clip ends the search; a fallback can still be replaced by a later
+            // Animation that has the wanted clip.
+            if (walkState != null && (walkState.name == wantedClip || walkState.clip.name == wantedClip))
             {
                 break;
             }
