@@ -33,6 +33,13 @@ public class OceanGenerator : MonoBehaviour
         MeshFilter meshFilter = GetComponent<MeshFilter>();
         MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
 
+        // The previous ring is released before a new one replaces it; DestroyImmediate also works
+        // in the editor, where ExecuteAlways runs this.
+        if (mesh != null)
+        {
+            DestroyImmediate(mesh);
+        }
+
         mesh = new Mesh();
         mesh.name = "MetaGlobal Ocean";
 
@@ -126,7 +133,7 @@ public class OceanGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call creates a new Mesh without releasing the previous one.
+    /// Each call creates a new Mesh and releases the previous one.
     /// </summary>
     private void OnEnable()
     {
