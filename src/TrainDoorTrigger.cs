@@ -88,9 +88,9 @@ public class TrainDoorTrigger : MonoBehaviour
 
         selectedSeat = 0;
 
-        // Parenting makes the player ride with the train; MoveToSeat then sets world position and
-        // rotation, so the false flag has no lasting effect.
-        player.transform.SetParent(train, false);
+        // Parenting makes the player ride with the train; keeping the world pose keeps the
+        // player's size under a scaled train, and MoveToSeat then sets world position and rotation.
+        player.transform.SetParent(train, true);
         MoveToSeat();
 
         insideTrain = true;
