@@ -43,6 +43,9 @@ public class TrainTeleport : MonoBehaviour
         // With equal distances the earlier array entry wins, because the comparison is strict.
         foreach (Transform point in trainPoints)
         {
+            if (point == null)
+                continue;
+
             float distance = Vector3.Distance(
                 player.position,
                 point.position
@@ -55,7 +58,7 @@ public class TrainTeleport : MonoBehaviour
             }
         }
 
-        // Only reachable if every distance is infinite or NaN, or an entry is missing.
+        // Only reachable if every distance is infinite or NaN, or every entry is missing.
         if (nearestPoint == null)
             return;
 
