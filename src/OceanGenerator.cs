@@ -33,6 +33,13 @@ public class OceanGenerator : MonoBehaviour
         MeshFilter meshFilter = GetComponent<MeshFilter>();
         MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
 
+        // The previous ring is released before a new one replaces it; DestroyImmediate also works
+        // in the editor, where ExecuteAlways runs this.
+        if (mesh != null)
+        {
+            DestroyImmediate(mesh);
+        }
+
         mesh = new Mesh();
         mesh.name = "MetaGlobal Ocean";
 
@@ -94,17 +101,17 @@ public class OceanGenerator : MonoBehaviour
                     ring * (segments + 1) + seg;
 
                 // The vertex at the same angle on the next ring outward; each quad uses two
-                // triangles in this winding.
+                // triangles, wound clockwise as seen from above so they face up.
                 int next =
                     current + segments + 1;
 
                 triangles[tri++] = current;
-                triangles[tri++] = next;
                 triangles[tri++] = current + 1;
+                triangles[tri++] = next;
 
                 triangles[tri++] = current + 1;
-                triangles[tri++] = next;
                 triangles[tri++] = next + 1;
+                triangles[tri++] = next;
             }
         }
 
@@ -126,7 +133,7 @@ public class OceanGenerator : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call creates a new Mesh without releasing the previous one.
+    /// Each call creates a new Mesh and releases the previous one.
     /// </summary>
     private void OnEnable()
     {

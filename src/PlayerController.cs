@@ -51,6 +51,10 @@ public class PlayerController : MonoBehaviour
         rb = GetComponent<Rigidbody>();
         rb.freezeRotation = true;
 
+        // Look starts from the placed heading, so the first look input doesn't swing the body.
+        yaw = transform.eulerAngles.y;
+        targetYaw = yaw;
+
         UnlockMouse();
     }
 
@@ -179,8 +183,8 @@ public class PlayerController : MonoBehaviour
         }
         else if (useJoystick && lookJoystick != null)
         {
-            mouseX = lookJoystick.Horizontal * mouseSensitivity;
-            mouseY = lookJoystick.Vertical * mouseSensitivity;
+            mouseX = lookJoystick.Horizontal * mouseSensitivity * 100f * Time.deltaTime;
+            mouseY = lookJoystick.Vertical * mouseSensitivity * 100f * Time.deltaTime;
         }
         else
         {

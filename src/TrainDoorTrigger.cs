@@ -29,11 +29,12 @@ public class TrainDoorTrigger : MonoBehaviour
     PlayerController playerController;
     StepClimber stepClimber;
     Rigidbody playerRB;
+    RigidbodyConstraints originalConstraints;
 
     void Update()
     {
-        // player is set only while the player is in the trigger or seated, so keys do nothing
-        // anywhere else.
+        // player is set from entering the trigger until leaving it unseated; E enters only while
+        // playerNear and exits only while seated, so keys do nothing anywhere else.
         if (player == null)
             return;
 
@@ -80,15 +81,16 @@ public class TrainDoorTrigger : MonoBehaviour
             // parent.
             playerRB.useGravity = false;
             playerRB.isKinematic = true;
+            originalConstraints = playerRB.constraints;
             playerRB.constraints =
                 RigidbodyConstraints.FreezeAll;
         }
 
         selectedSeat = 0;
 
-        // Parenting makes the player ride with the train; MoveToSeat then sets world position and
-        // rotation, so the false flag has no lasting effect.
-        player.transform.SetParent(train, false);
+        // Parenting makes the player ride with the train; keeping the world pose keeps the
+        // player's size under a scaled train, and MoveToSeat then sets world position and rotation.
+        player.transform.SetParent(train, true);
         MoveToSeat();
 
         insideTrain = true;
@@ -143,7 +145,7 @@ public class TrainDoorTrigger : MonoBehaviour
         if (playerRB != null)
         {
             playerRB.constraints =
-                RigidbodyConstraints.None;
+                originalConstraints;
 
             playerRB.isKinematic = false;
             playerRB.useGravity = true;
@@ -169,11 +171,13 @@ public class TrainDoorTrigger : MonoBehaviour
     {
         if (other.CompareTag("Player"))
         {
-            // Leaving the trigger while seated is ignored, so the train moving away does not drop
-            // the reference to the seated player.
+            playerNear = false;
+
+            // Leaving the trigger while seated keeps the reference to the seated player, so the
+            // train moving away does not drop it; E then only exits, and enters again only after
+            // the player comes back into the trigger.
             if (!insideTrain)
             {
-                playerNear = false;
                 player = null;
             }
         }

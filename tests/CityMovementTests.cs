@@ -53,6 +53,16 @@ namespace Tests
                 Assert.Equal(1f, Pos(play, "Player").y, 3);
                 play.Run("click Canvas/MobileUI/JumpButton", "wait 0.1");
                 Assert.True(Pos(play, "Player").y > 1.3f);
+
+                player.GetComponent<PlayerController>().useJoystick = true;
+                play.Run("drag Canvas/MobileUI/LookJoystick 1800 200", "wait 0.5", "release Canvas/MobileUI/LookJoystick", "wait 0.2");
+                Assert.InRange(player.eulerAngles.y, 49f, 52f);
+
+                play.Run("scene SampleScene");
+                player = play.Find("Player").transform;
+                player.rotation = Quaternion.Euler(0f, 90f, 0f);
+                play.Run("axis Mouse X 1", "press Mouse1 0.5", "axis Mouse X 0");
+                Assert.InRange(player.eulerAngles.y, 113f, 116f);
             }
         }
 
@@ -205,6 +215,9 @@ namespace Tests
                 Assert.Equal(play.Find("Player/CameraPivot").transform, camera.parent);
                 Assert.Equal(new Vector3(0f, 0.5f, -4f), camera.localPosition);
                 Assert.True(controller.enabled);
+
+                play.Run("press E", "axis Mouse X 1", "press Mouse1 1", "axis Mouse X 0", "press Q", "press E", "wait 0.1");
+                Near(-play.Find("Vehicle").transform.right, player.forward);
             }
         }
 
@@ -234,6 +247,9 @@ namespace Tests
                 Assert.Null(player.parent);
                 Near(Pos(play, "Train/ExitPoint"), player.position, 0.3f);
                 Assert.False(player.GetComponent<Rigidbody>().isKinematic);
+                Assert.True(player.GetComponent<Rigidbody>().freezeRotation);
+                play.Run("click Canvas/TeleportPanel/ParkButton", "press E", "wait 0.1");
+                Assert.Null(player.parent);
             }
         }
 
@@ -334,6 +350,9 @@ namespace Tests
                 Assert.Equal(32 * 2 * 6, mesh.triangles.Length);
                 Assert.Equal(500f, new Vector2(mesh.vertices[0].x, mesh.vertices[0].z).magnitude, 2);
                 Assert.Equal(1500f, new Vector2(mesh.vertices[98].x, mesh.vertices[98].z).magnitude, 2);
+                int[] t = mesh.triangles;
+                Vector3[] v = mesh.vertices;
+                Assert.All(Enumerable.Range(0, t.Length / 3), i => Assert.True(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).y > 0f, "triangle " + i + " faces down"));
                 float before = mesh.vertices[5].y;
                 play.Run("wait 0.5");
                 Assert.NotEqual(before, mesh.vertices[5].y);
