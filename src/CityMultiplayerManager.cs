@@ -38,7 +38,7 @@ public class CityMultiplayerManager : MonoBehaviour
 
     /// <summary>
     /// Keys are server player ids; remotePlayerAvatars holds the avatar id each object was built
-    /// from, or an empty string for a placeholder.
+    /// for, which a placeholder keeps too (empty, or an id not found here).
     /// </summary>
     private Dictionary<string, GameObject> remotePlayers = new Dictionary<string, GameObject>();
 
@@ -695,9 +695,9 @@ public class CityMultiplayerManager : MonoBehaviour
                     data
                 );
 
-            // Storing an empty string makes a later non-empty avatar_id differ, which triggers a
-            // swap to the real model.
-            remotePlayerAvatars[data.id] = "";
+            // Storing the id that was asked for (empty or not found) makes only a later different
+            // avatar_id trigger a swap, so an unknown id keeps the placeholder.
+            remotePlayerAvatars[data.id] = data.avatar_id;
         }
         else
         {

@@ -128,6 +128,11 @@ namespace Tests
                     Assert.NotSame(remote, play.Find("RemotePlayer_1"));
                     Assert.False(remote);
                     Assert.Contains("ID: 1\nAVATAR: female_01\n", play.Get<TMP_Text>("Canvas/OnlinePlayersDebug").text);
+
+                    early.Send("{\"type\":\"position\",\"x\":7,\"y\":2,\"z\":4,\"rotation\":45,\"avatar_id\":\"robot_9\"}");
+                    early.Send("{\"type\":\"position\",\"x\":8,\"y\":2,\"z\":4,\"rotation\":45,\"avatar_id\":\"robot_9\"}");
+                    SettleUntil(play, () => play.Find("RemotePlayer_1").transform.position.x == 8f);
+                    Assert.Equal(1, play.Count("REMOTE AVATAR NOT FOUND → robot_9"));
                 }
                 SettleUntil(play, () => Remotes() == 1);
                 Assert.Equal(1, Remotes());
