@@ -44,6 +44,12 @@ public class CityMultiplayerManager : MonoBehaviour
 
     private Dictionary<string, string> remotePlayerAvatars = new Dictionary<string, string>();
 
+    /// <summary>
+    /// The model's own rotation (its definition's playerRotation) that each update applies under
+    /// the server yaw.
+    /// </summary>
+    private Dictionary<string, Quaternion> remotePlayerModelRotations = new Dictionary<string, Quaternion>();
+
     private float sendTimer = 0f;
 
     private string debugMessage = "";
@@ -725,8 +731,20 @@ public class CityMultiplayerManager : MonoBehaviour
             remote
         );
 
-        // Applies the 0.3 downward offset and drops playerRotation, so the creation pose is
-        // overwritten right away.
+        // The creation rotation is the server yaw times the model's own rotation; the model part
+        // is kept for every update.
+        remotePlayerModelRotations[data.id] =
+            Quaternion.Inverse(
+                Quaternion.Euler(
+                    0f,
+                    data.rotation,
+                    0f
+                )
+            )
+            *
+            remote.transform.rotation;
+
+        // Applies the 0.3 downward offset right away.
         UpdateRemoteTransform(
             remote,
             data
@@ -1034,14 +1052,15 @@ public class CityMultiplayerManager : MonoBehaviour
                 data.z
             );
 
-        // This replaces the rotation set at creation, so any definition playerRotation is lost
-        // after the first update.
+        // The server yaw is applied after the model's own rotation, as at creation.
         remote.transform.rotation =
             Quaternion.Euler(
                 0f,
                 data.rotation,
                 0f
-            );
+            )
+            *
+            remotePlayerModelRotations[data.id];
     }
 
     void RemoveRemotePlayer(string id)
@@ -1060,6 +1079,8 @@ public class CityMultiplayerManager : MonoBehaviour
             }
 
             remotePlayers.Remove(id);
+
+            remotePlayerModelRotations.Remove(id);
         }
         if (
             remotePlayerAvatars.ContainsKey(id)
@@ -1099,6 +1120,8 @@ public class CityMultiplayerManager : MonoBehaviour
         remotePlayers.Clear();
 
         remotePlayerAvatars.Clear();
+
+        remotePlayerModelRotations.Clear();
 
         UpdateOnlinePlayersUI();
     }

@@ -106,7 +106,7 @@ namespace Tests
                 GameObject remote = play.Find("RemotePlayer_1");
                 Assert.NotNull(remote);
                 Assert.Equal(new Vector3(3f, 1.7f, 4f), remote.transform.position);
-                Assert.Equal(90f, remote.transform.eulerAngles.y, 1);
+                Assert.Equal(270f, remote.transform.eulerAngles.y, 1);
 
                 using (Peer late = new Peer(play.ServerUrl))
                 {
