@@ -184,6 +184,9 @@ public class CityMultiplayerManager : MonoBehaviour
 
                 debugMessage =
                     "WEBSOCKET CLOSED";
+
+                ClearAllRemotePlayers();
+                NotifyChatOnlinePlayersChanged();
             }
         };
 
