@@ -62,12 +62,15 @@ public class SimpleChatTest : MonoBehaviour
         // height and misses the new line.
         Canvas.ForceUpdateCanvases();
 
-        LayoutRebuilder.ForceRebuildLayoutImmediate(
-            chatScroll.content
-        );
+        if (chatScroll != null)
+        {
+            LayoutRebuilder.ForceRebuildLayoutImmediate(
+                chatScroll.content
+            );
 
-        // Zero is the bottom of a vertical ScrollRect, so the newest line shows.
-        chatScroll.verticalNormalizedPosition = 0f;
+            // Zero is the bottom of a vertical ScrollRect, so the newest line shows.
+            chatScroll.verticalNormalizedPosition = 0f;
+        }
 
         input.text = "";
         // Leaves a prompt line naming the recipient after each sent message.
