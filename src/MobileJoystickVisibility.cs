@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Always hides the assigned UI on Awake; there is no platform check here.
+/// Shows the assigned UI on Awake on a mobile platform and hides it elsewhere.
 /// </summary>
 public class MobileJoystickVisibility : MonoBehaviour
 {
@@ -16,6 +16,6 @@ public class MobileJoystickVisibility : MonoBehaviour
             return;
         }
 
-        mobileJoystickUI.SetActive(false);
+        mobileJoystickUI.SetActive(Application.isMobilePlatform);
     }
 }

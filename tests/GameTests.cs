@@ -214,6 +214,7 @@ namespace Tests
             {
                 Player.Program.Boot("Samples");
                 Assert.False(Player.Commands.Find("Canvas/DesktopOnlyPanel").activeSelf);
+                Assert.True(Player.Commands.Find("Canvas/AndroidJoystickUI").activeSelf);
             }
             finally
             {
