@@ -7,6 +7,8 @@ namespace TalroDor.AA
 {
     public class RotateIntroButtons : MonoBehaviour
     {
+        private Tween rotateTween;
+
         private void OnEnable()
         {
             StartCoroutine(DoRotate());
@@ -14,6 +16,12 @@ namespace TalroDor.AA
         private void OnDisable()
         {
             StopAllCoroutines();
+
+            if (rotateTween != null)
+            {
+                rotateTween.Kill();
+                rotateTween = null;
+            }
         }
 
         /// <summary>
@@ -23,7 +31,7 @@ namespace TalroDor.AA
         IEnumerator DoRotate()
         {
             yield return new WaitForSeconds(0.1f);
-            transform.DORotate(Vector3.back * 360, 10, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
+            rotateTween = transform.DORotate(Vector3.back * 360, 10, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1, LoopType.Incremental);
         }
     }
 }
