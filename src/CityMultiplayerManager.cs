@@ -38,11 +38,17 @@ public class CityMultiplayerManager : MonoBehaviour
 
     /// <summary>
     /// Keys are server player ids; remotePlayerAvatars holds the avatar id each object was built
-    /// from, or an empty string for a placeholder.
+    /// for, which a placeholder keeps too (empty, or an id not found here).
     /// </summary>
     private Dictionary<string, GameObject> remotePlayers = new Dictionary<string, GameObject>();
 
     private Dictionary<string, string> remotePlayerAvatars = new Dictionary<string, string>();
+
+    /// <summary>
+    /// The model's own rotation (its definition's playerRotation) that each update applies under
+    /// the server yaw.
+    /// </summary>
+    private Dictionary<string, Quaternion> remotePlayerModelRotations = new Dictionary<string, Quaternion>();
 
     private float sendTimer = 0f;
 
@@ -178,6 +184,9 @@ public class CityMultiplayerManager : MonoBehaviour
 
                 debugMessage =
                     "WEBSOCKET CLOSED";
+
+                ClearAllRemotePlayers();
+                NotifyChatOnlinePlayersChanged();
             }
         };
 
@@ -695,9 +704,9 @@ public class CityMultiplayerManager : MonoBehaviour
                     data
                 );
 
-            // Storing an empty string makes a later non-empty avatar_id differ, which triggers a
-            // swap to the real model.
-            remotePlayerAvatars[data.id] = "";
+            // Storing the id that was asked for (empty or not found) makes only a later different
+            // avatar_id trigger a swap, so an unknown id keeps the placeholder.
+            remotePlayerAvatars[data.id] = data.avatar_id;
         }
         else
         {
@@ -725,8 +734,20 @@ public class CityMultiplayerManager : MonoBehaviour
             remote
         );
 
-        // Applies the 0.3 downward offset and drops playerRotation, so the creation pose is
-        // overwritten right away.
+        // The creation rotation is the server yaw times the model's own rotation; the model part
+        // is kept for every update.
+        remotePlayerModelRotations[data.id] =
+            Quaternion.Inverse(
+                Quaternion.Euler(
+                    0f,
+                    data.rotation,
+                    0f
+                )
+            )
+            *
+            remote.transform.rotation;
+
+        // Applies the 0.3 downward offset right away.
         UpdateRemoteTransform(
             remote,
             data
@@ -1034,14 +1055,15 @@ public class CityMultiplayerManager : MonoBehaviour
                 data.z
             );
 
-        // This replaces the rotation set at creation, so any definition playerRotation is lost
-        // after the first update.
+        // The server yaw is applied after the model's own rotation, as at creation.
         remote.transform.rotation =
             Quaternion.Euler(
                 0f,
                 data.rotation,
                 0f
-            );
+            )
+            *
+            remotePlayerModelRotations[data.id];
     }
 
     void RemoveRemotePlayer(string id)
@@ -1060,6 +1082,8 @@ public class CityMultiplayerManager : MonoBehaviour
             }
 
             remotePlayers.Remove(id);
+
+            remotePlayerModelRotations.Remove(id);
         }
         if (
             remotePlayerAvatars.ContainsKey(id)
@@ -1099,6 +1123,8 @@ public class CityMultiplayerManager : MonoBehaviour
         remotePlayers.Clear();
 
         remotePlayerAvatars.Clear();
+
+        remotePlayerModelRotations.Clear();
 
         UpdateOnlinePlayersUI();
     }
