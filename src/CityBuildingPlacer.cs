@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 
 /// <summary>
-/// Picks a random share of plots from the first generated city and asks the API which buildings
+/// Picks a random share of plots from the first generated block and asks the API which buildings
 /// each block holds.
 /// </summary>
 public class CityBuildingPlacer : MonoBehaviour
@@ -47,17 +47,17 @@ public class CityBuildingPlacer : MonoBehaviour
         allPlots.Clear();
         selectedPlots.Clear();
 
-        // Only child 0 is scanned for plots, so only one city root feeds the selection.
-        for (int city = 0; city < 1; city++)
+        // Only child 0 is scanned for plots, so only one block feeds the selection.
+        for (int blockIndex = 0; blockIndex < 1; blockIndex++)
         {
-            Transform cityRoot = cityGenerator.transform.GetChild(city);
+            Transform block = cityGenerator.transform.GetChild(blockIndex);
 
             // Plots are looked up as z01 to z24; any missing name is skipped rather than treated
             // as an error.
             for (int z = 1; z <= 24; z++)
             {
                 string zName = "z" + z.ToString("00");
-                Transform plot = cityRoot.Find(zName);
+                Transform plot = block.Find(zName);
 
                 if (plot != null)
                 {
