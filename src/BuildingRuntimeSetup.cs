@@ -24,23 +24,23 @@ public class BuildingRuntimeSetup : MonoBehaviour
             if (mf.sharedMesh == null)
                 continue;
 
-            GameObject obj = mf.gameObject;
+            GameObject meshObject = mf.gameObject;
 
             // Existing colliders are kept, so repeated calls do not stack duplicates; count only
             // tallies new ones.
-            if (obj.GetComponent<MeshCollider>() == null)
+            if (meshObject.GetComponent<MeshCollider>() == null)
             {
                 MeshCollider col =
-                    obj.AddComponent<MeshCollider>();
+                    meshObject.AddComponent<MeshCollider>();
 
                 col.sharedMesh = mf.sharedMesh;
                 count++;
             }
 
             // The mouse reaches the object of the collider, so each mesh gets its own handler.
-            if (obj.GetComponent<BuildingClickHandler>() == null)
+            if (meshObject.GetComponent<BuildingClickHandler>() == null)
             {
-                obj.AddComponent<BuildingClickHandler>();
+                meshObject.AddComponent<BuildingClickHandler>();
             }
         }
 
