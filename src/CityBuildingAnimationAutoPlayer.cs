@@ -62,9 +62,7 @@ public class CityBuildingAnimationAutoPlayer : MonoBehaviour
 
             // A failed component is not added to the set, so it is retried and logs again on every
             // scan.
-            bool success = TryPlayAnimation(anim);
-
-            if (success)
+            if (TryPlayAnimation(anim))
             {
                 controlledAnimations.Add(anim);
             }
@@ -145,9 +143,7 @@ public class CityBuildingAnimationAutoPlayer : MonoBehaviour
                 loopAnimations ? WrapMode.Loop : WrapMode.Once;
         }
 
-        bool result = animationComponent.Play(clipToPlay);
-
-        if (result)
+        if (animationComponent.Play(clipToPlay))
         {
             Debug.Log(
                 "CITY ANIMATION PLAY: " +
