@@ -157,13 +157,13 @@ public class CityZoneLoader : MonoBehaviour
             int plotBlockZoneX =
                 Mathf.FloorToInt(
                     (float)blockX /
-                    (float)zoneSizeX
+                    zoneSizeX
                 );
 
             int plotBlockZoneZ =
                 Mathf.FloorToInt(
                     (float)blockZ /
-                    (float)zoneSizeZ
+                    zoneSizeZ
                 );
 
             int xDifference =
