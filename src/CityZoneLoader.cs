@@ -242,7 +242,7 @@ public class CityZoneLoader : MonoBehaviour
             i++
         )
         {
-            string plotNumber =
+            string plotName =
                 "z" +
                 i.ToString(
                     "00"
@@ -250,7 +250,7 @@ public class CityZoneLoader : MonoBehaviour
 
             Transform plot =
                 plotBlock.Find(
-                    plotNumber
+                    plotName
                 );
 
             if (plot == null)
