@@ -1219,15 +1219,14 @@ public class CityMultiplayerManager : MonoBehaviour
             remote in remotePlayers
         )
         {
-            // This local name hides the player field, and refers to the remote object.
-            GameObject player =
+            GameObject remotePlayer =
                 remote.Value;
 
-            if (player == null)
+            if (remotePlayer == null)
                 continue;
 
             Vector3 pos =
-                player.transform.position;
+                remotePlayer.transform.position;
 
             string avatarName = "";
 
