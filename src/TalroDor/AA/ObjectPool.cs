@@ -17,16 +17,16 @@ namespace TalroDor.AA
         /// Creates initialPoolSize inactive copies at the origin; this count is not clamped to
         /// maxPoolSize.
         /// </summary>
-        public ObjectPool(GameObject obj, int initialPoolSize, int maxPoolSize)
+        public ObjectPool(GameObject prefab, int initialPoolSize, int maxPoolSize)
         {
             pooledObjects = new List<GameObject>();
             this.maxPoolSize = maxPoolSize;
 
-            pooledObj = obj;
+            pooledObj = prefab;
 
             for (int i = 0; i < initialPoolSize; i++)
             {
-                GameObject newInstantiatedObj = GameObject.Instantiate(obj, Vector3.zero, Quaternion.identity);
+                GameObject newInstantiatedObj = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity);
                 newInstantiatedObj.SetActive(false);
                 pooledObjects.Add(newInstantiatedObj);
             }
